@@ -1,0 +1,27 @@
+using Autodesk.AutoCAD.DatabaseServices;
+
+
+
+namespace FenteRix
+{
+    class GroupToRename
+    {
+        /// <summary>
+        /// Holds a group and a target name so the rename can be applied later in one step.
+        /// </summary>
+        public GroupToRename(Group grp, string nName)
+        {
+            GroupClass = grp;
+            NewName = nName;
+        }
+        Group GroupClass { get; set; }
+        string NewName { get; set; }
+
+        public void SetNewName()
+        {
+            GroupClass.Name = NewName;
+        }
+
+
+    }
+}

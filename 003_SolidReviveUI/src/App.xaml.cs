@@ -1,0 +1,4 @@
+namespace SolidReviveUI {
+    public partial class App : System.Windows.Application {
+    }
+}

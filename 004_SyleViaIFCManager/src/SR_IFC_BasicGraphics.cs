@@ -7,12 +7,10 @@ using Xbim.Ifc4.Interfaces;
 using System;
 using Xbim.Ifc4.Kernel;
 using Xbim.Common.Step21;
-using Xbim.Ifc4.UtilityResource;
 using Xbim.Ifc4.MeasureResource;
 using Xbim.Ifc4.PresentationAppearanceResource;
 using Xbim.Ifc4.PresentationOrganizationResource;
 using Xbim.Ifc4.RepresentationResource;
-using Xbim.Ifc4.SharedBldgElements;
 using Xbim.Ifc4.GeometricConstraintResource;
 using Xbim.Ifc4.TopologyResource;
 using System.IO;
@@ -25,10 +23,9 @@ namespace SyleVia.IFCManager
     class SR_IFC_BasicGraphics
     {
         /// <summary>
-        /// Every unknown shape type is appended to this fixed path; the folder must exist or the
-        /// write throws.
+        /// Every unknown shape type is appended to this file in the temporary folder.
         /// </summary>
-        private static string logFilePath = @"C:\Users\user\OneDrive\Desktop\1\debug_log.txt";
+        private static string logFilePath = Path.Combine(Path.GetTempPath(), "debug_log.txt");
         public static void Initialize()
         {
 

@@ -12,7 +12,6 @@ using Xbim.Ifc4.TopologyResource;
 using Xbim.Ifc4.GeometryResource;
 using Xbim.Ifc4.Kernel;
 using Xbim.Ifc4.ProductExtension;
-using Xbim.Ifc4.SharedBldgElements;
 using Xbim.Common.Geometry;
 
 

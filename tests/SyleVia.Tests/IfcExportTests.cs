@@ -98,6 +98,21 @@ namespace SyleVia.Tests
         }
 
         [Fact]
+        public void GetIFCClass_ValveWinsOverFittingAndNonPipingTakesItsTag()
+        {
+            var comp = Comp("VALVE TEE", "Long text");
+            comp.Type = "Equipment";
+            comp.Properties["Tag"] = new SR_Property("Tag", "V-101", SR_PropertyType.SR_DT_String, "General");
+            var plain = Comp("NOZZLE", "Nozzle text");
+            plain.Type = "Nozzle";
+
+            string text = Export(comp, plain);
+
+            Line(text, "IFCVALVE", "'V-101'");
+            Line(text, "IFCPIPESEGMENT", "'NOZZLE'");
+        }
+
+        [Fact]
         public void ExportSRComps_UnknownGraphicIsLoggedAndLeavesAnElementWithoutShape()
         {
             string log = Path.Combine(Path.GetTempPath(), "debug_log.txt");

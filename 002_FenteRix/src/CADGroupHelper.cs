@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Text;
-using System.Text.Json;
 
 public static class CADGroupHelper
 {

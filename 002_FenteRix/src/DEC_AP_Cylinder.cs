@@ -196,27 +196,27 @@ public class DEC_AP_Cylinder : IAPBaseCEntity
 
         prop.Add("START_POINT",
             new SyleVia.IFCManager.SR_GeomProperty("START_POINT",
-            SyleVia.IFCManager.SR_PropertyType.Point3D,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Point3D,
             new SyleVia.IFCManager.SR_Point3D(this.mStartPoint.X, this.mStartPoint.Y, this.mStartPoint.Z)));
 
         prop.Add("END_POINT",
             new SyleVia.IFCManager.SR_GeomProperty("END_POINT",
-            SyleVia.IFCManager.SR_PropertyType.Point3D,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Point3D,
             new SyleVia.IFCManager.SR_Point3D(this.mEndPoint.X, this.mEndPoint.Y, this.mEndPoint.Z)));
 
         prop.Add("RADIUS",
             new SyleVia.IFCManager.SR_GeomProperty("RADIUS",
-            SyleVia.IFCManager.SR_PropertyType.Length,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Double,
             this.mRadius));
 
         prop.Add("LAYER",
             new SyleVia.IFCManager.SR_GeomProperty("LAYER",
-            SyleVia.IFCManager.SR_PropertyType.String,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_String,
             this.mLayerName));
 
         prop.Add("COLOR",
             new SyleVia.IFCManager.SR_GeomProperty("COLOR",
-            SyleVia.IFCManager.SR_PropertyType.Color,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Color,
             DEC_CADHelper.GetRgbByColorIndex(this.mColorIndex)));
 
         return new SyleVia.IFCManager.SR_Graphic("ST_CYLINDER", prop);

@@ -194,37 +194,37 @@ public class DEC_AP_Dome : IAPBaseCEntity
 
         prop.Add("DOME_CENTERPOINT",
             new SyleVia.IFCManager.SR_GeomProperty("DOME_CENTERPOINT",
-            SyleVia.IFCManager.SR_PropertyType.Point3D,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Point3D,
             new SyleVia.IFCManager.SR_Point3D(this.mCenterPoint.X, this.mCenterPoint.Y, this.mCenterPoint.Z)));
 
         prop.Add("DOME_NORMAL",
             new SyleVia.IFCManager.SR_GeomProperty("DOME_NORMAL",
-            SyleVia.IFCManager.SR_PropertyType.Vector3D,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Vector3D,
             new SyleVia.IFCManager.SR_Vector3D(this.mNormal.X, this.mNormal.Y, this.mNormal.Z)));
 
         prop.Add("DOME_RADIUS",
             new SyleVia.IFCManager.SR_GeomProperty("DOME_RADIUS",
-            SyleVia.IFCManager.SR_PropertyType.Length,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Double,
             this.mRadius));
 
         prop.Add("DOME_HEIGHT",
             new SyleVia.IFCManager.SR_GeomProperty("DOME_HEIGHT",
-            SyleVia.IFCManager.SR_PropertyType.Length,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Double,
             this.mHeight));
 
         prop.Add("DOME_DOMETYPE",
             new SyleVia.IFCManager.SR_GeomProperty("DOME_DOMETYPE",
-            SyleVia.IFCManager.SR_PropertyType.Int,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Int,
             this.mDomeType));
 
         prop.Add("LAYER",
             new SyleVia.IFCManager.SR_GeomProperty("LAYER",
-            SyleVia.IFCManager.SR_PropertyType.String,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_String,
             this.mLayerName));
 
         prop.Add("COLOR",
             new SyleVia.IFCManager.SR_GeomProperty("COLOR",
-            SyleVia.IFCManager.SR_PropertyType.Color,
+            SyleVia.IFCManager.SR_PropertyType.SR_DT_Color,
             DEC_CADHelper.GetRgbByColorIndex(this.mColorIndex)));
 
         // The type name here is SR_DOME, while the cylinder uses ST_CYLINDER; consumers match on

@@ -313,21 +313,21 @@ internal class DEC_AP_Duct : IAPBaseCEntity
     public SR_Graphic GetSRGraphics()
     {
         var dict = new Dictionary<string, SR_GeomProperty>();
-        dict.Add("DUCT_STARTPOINT", new SR_GeomProperty("DUCT_STARTPOINT", SR_PropertyType.POINT3D, new SR_Point3D(mStartPoint.X, mStartPoint.Y, mStartPoint.Z)));
-        dict.Add("DUCT_ENDPOINT", new SR_GeomProperty("DUCT_ENDPOINT", SR_PropertyType.POINT3D, new SR_Point3D(mEndPoint.X, mEndPoint.Y, mEndPoint.Z)));
+        dict.Add("DUCT_STARTPOINT", new SR_GeomProperty("DUCT_STARTPOINT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mStartPoint.X, mStartPoint.Y, mStartPoint.Z)));
+        dict.Add("DUCT_ENDPOINT", new SR_GeomProperty("DUCT_ENDPOINT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mEndPoint.X, mEndPoint.Y, mEndPoint.Z)));
 
-        dict.Add("DUCT_WIDTH", new SR_GeomProperty("DUCT_WIDTH", SR_PropertyType.DOUBLE, mWidth));
-        dict.Add("DUCT_HEIGHT", new SR_GeomProperty("DUCT_HEIGHT", SR_PropertyType.DOUBLE, mHeight));
-        dict.Add("DUCT_ENDWIDTH", new SR_GeomProperty("DUCT_ENDWIDTH", SR_PropertyType.DOUBLE, mEndWidth));
-        dict.Add("DUCT_ENDHEIGHT", new SR_GeomProperty("DUCT_ENDHEIGHT", SR_PropertyType.DOUBLE, mEndHeight));
+        dict.Add("DUCT_WIDTH", new SR_GeomProperty("DUCT_WIDTH", SR_PropertyType.SR_DT_Double, mWidth));
+        dict.Add("DUCT_HEIGHT", new SR_GeomProperty("DUCT_HEIGHT", SR_PropertyType.SR_DT_Double, mHeight));
+        dict.Add("DUCT_ENDWIDTH", new SR_GeomProperty("DUCT_ENDWIDTH", SR_PropertyType.SR_DT_Double, mEndWidth));
+        dict.Add("DUCT_ENDHEIGHT", new SR_GeomProperty("DUCT_ENDHEIGHT", SR_PropertyType.SR_DT_Double, mEndHeight));
 
-        dict.Add("DUCT_REFVEC", new SR_GeomProperty("DUCT_REFVEC", SR_PropertyType.VECTOR3D, new SR_Vector3D(mRefVec.X, mRefVec.Y, mRefVec.Z)));
-        dict.Add("DUCT_STARTVEC", new SR_GeomProperty("DUCT_STARTVEC", SR_PropertyType.VECTOR3D, new SR_Vector3D(mStartVec.X, mStartVec.Y, mStartVec.Z)));
-        dict.Add("DUCT_ENDVEC", new SR_GeomProperty("DUCT_ENDVEC", SR_PropertyType.VECTOR3D, new SR_Vector3D(mEndVec.X, mEndVec.Y, mEndVec.Z)));
+        dict.Add("DUCT_REFVEC", new SR_GeomProperty("DUCT_REFVEC", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mRefVec.X, mRefVec.Y, mRefVec.Z)));
+        dict.Add("DUCT_STARTVEC", new SR_GeomProperty("DUCT_STARTVEC", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mStartVec.X, mStartVec.Y, mStartVec.Z)));
+        dict.Add("DUCT_ENDVEC", new SR_GeomProperty("DUCT_ENDVEC", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mEndVec.X, mEndVec.Y, mEndVec.Z)));
 
-        dict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.STRING, mLayerName));
+        dict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
         // The exported colour is the RGB value for the index, not the index itself.
-        dict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.INTEGER, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        dict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
         return new SR_Graphic("SR_DUCT", dict);
     }

@@ -264,14 +264,14 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
     public SR_Graphic GetSRGraphics()
     {
         var prop = new System.Collections.Generic.Dictionary<string, SR_GeomProperty>();
-        prop.Add("MITEREDCYLINDER_STARTPOINT", new SR_GeomProperty("MITEREDCYLINDER_STARTPOINT", SR_PropertyType.Point3D, new SR_Point3D(mStartPoint.X, mStartPoint.Y, mStartPoint.Z)));
-        prop.Add("MITEREDCYLINDER_ENDPOINT", new SR_GeomProperty("MITEREDCYLINDER_ENDPOINT", SR_PropertyType.Point3D, new SR_Point3D(mEndPoint.X, mEndPoint.Y, mEndPoint.Z)));
-        prop.Add("MITEREDCYLINDER_STARTVECTOR", new SR_GeomProperty("MITEREDCYLINDER_STARTVECTOR", SR_PropertyType.Vector3D, new SR_Vector3D(mStartVector.X, mStartVector.Y, mStartVector.Z)));
-        prop.Add("MITEREDCYLINDER_ENDVECTOR", new SR_GeomProperty("MITEREDCYLINDER_ENDVECTOR", SR_PropertyType.Vector3D, new SR_Vector3D(mEndVector.X, mEndVector.Y, mEndVector.Z)));
-        prop.Add("MITEREDCYLINDER_RADIUS", new SR_GeomProperty("MITEREDCYLINDER_RADIUS", SR_PropertyType.Double, mRadius));
-        prop.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.String, mLayerName));
+        prop.Add("MITEREDCYLINDER_STARTPOINT", new SR_GeomProperty("MITEREDCYLINDER_STARTPOINT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mStartPoint.X, mStartPoint.Y, mStartPoint.Z)));
+        prop.Add("MITEREDCYLINDER_ENDPOINT", new SR_GeomProperty("MITEREDCYLINDER_ENDPOINT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mEndPoint.X, mEndPoint.Y, mEndPoint.Z)));
+        prop.Add("MITEREDCYLINDER_STARTVECTOR", new SR_GeomProperty("MITEREDCYLINDER_STARTVECTOR", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mStartVector.X, mStartVector.Y, mStartVector.Z)));
+        prop.Add("MITEREDCYLINDER_ENDVECTOR", new SR_GeomProperty("MITEREDCYLINDER_ENDVECTOR", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mEndVector.X, mEndVector.Y, mEndVector.Z)));
+        prop.Add("MITEREDCYLINDER_RADIUS", new SR_GeomProperty("MITEREDCYLINDER_RADIUS", SR_PropertyType.SR_DT_Double, mRadius));
+        prop.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
 
-        prop.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.Int, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        prop.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
         return new SR_Graphic("SR_MITEREDCYLINDER", prop);
     }

@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 
 
-using Logger;
+using static FenteRix.Logger;
 using SyleVia.IFCManager;
 
 /// <summary>
@@ -312,18 +312,18 @@ public class DEC_AP_RTorus : IAPBaseCEntity
     public SR_Graphic GetSRGraphics()
     {
         var tempdict = new Dictionary<string, SR_GeomProperty>();
-        tempdict.Add("RTORUS_CENTERPOINT", new SR_GeomProperty("RTORUS_CENTERPOINT", SR_PropertyType.PT_POINT3D, new SR_Point3D(mCenterPoint.X, mCenterPoint.Y, mCenterPoint.Z)));
-        tempdict.Add("RTORUS_RADIUS", new SR_GeomProperty("RTORUS_RADIUS", SR_PropertyType.PT_NUMBER, mRadius));
-        tempdict.Add("RTORUS_NORMAL", new SR_GeomProperty("RTORUS_NORMAL", SR_PropertyType.PT_VECTOR3D, new SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
-        tempdict.Add("RTORUS_STARTAXIS", new SR_GeomProperty("RTORUS_STARTAXIS", SR_PropertyType.PT_VECTOR3D, new SR_Vector3D(mStartAxis.X, mStartAxis.Y, mStartAxis.Z)));
-        tempdict.Add("RTORUS_STARTANGLE", new SR_GeomProperty("RTORUS_STARTANGLE", SR_PropertyType.PT_NUMBER, mStartAngle));
-        tempdict.Add("RTORUS_SWEEPANGLE", new SR_GeomProperty("RTORUS_SWEEPANGLE", SR_PropertyType.PT_NUMBER, mSweepAngle));
-        tempdict.Add("RTORUS_TUBESTARTWIDTH", new SR_GeomProperty("RTORUS_TUBESTARTWIDTH", SR_PropertyType.PT_NUMBER, mTubeStartWidth));
-        tempdict.Add("RTORUS_TUBESTARTHEIGHT", new SR_GeomProperty("RTORUS_TUBESTARTHEIGHT", SR_PropertyType.PT_NUMBER, mTubeStartHeight));
-        tempdict.Add("RTORUS_TUBEENDWIDTH", new SR_GeomProperty("RTORUS_TUBEENDWIDTH", SR_PropertyType.PT_NUMBER, mTubeEndWidth));
-        tempdict.Add("RTORUS_TUBEENDHEIGHT", new SR_GeomProperty("RTORUS_TUBEENDHEIGHT", SR_PropertyType.PT_NUMBER, mTubeEndHeight));
-        tempdict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.PT_STRING, mLayerName));
-        tempdict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.PT_RGB, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        tempdict.Add("RTORUS_CENTERPOINT", new SR_GeomProperty("RTORUS_CENTERPOINT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mCenterPoint.X, mCenterPoint.Y, mCenterPoint.Z)));
+        tempdict.Add("RTORUS_RADIUS", new SR_GeomProperty("RTORUS_RADIUS", SR_PropertyType.SR_DT_Double, mRadius));
+        tempdict.Add("RTORUS_NORMAL", new SR_GeomProperty("RTORUS_NORMAL", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
+        tempdict.Add("RTORUS_STARTAXIS", new SR_GeomProperty("RTORUS_STARTAXIS", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mStartAxis.X, mStartAxis.Y, mStartAxis.Z)));
+        tempdict.Add("RTORUS_STARTANGLE", new SR_GeomProperty("RTORUS_STARTANGLE", SR_PropertyType.SR_DT_Double, mStartAngle));
+        tempdict.Add("RTORUS_SWEEPANGLE", new SR_GeomProperty("RTORUS_SWEEPANGLE", SR_PropertyType.SR_DT_Double, mSweepAngle));
+        tempdict.Add("RTORUS_TUBESTARTWIDTH", new SR_GeomProperty("RTORUS_TUBESTARTWIDTH", SR_PropertyType.SR_DT_Double, mTubeStartWidth));
+        tempdict.Add("RTORUS_TUBESTARTHEIGHT", new SR_GeomProperty("RTORUS_TUBESTARTHEIGHT", SR_PropertyType.SR_DT_Double, mTubeStartHeight));
+        tempdict.Add("RTORUS_TUBEENDWIDTH", new SR_GeomProperty("RTORUS_TUBEENDWIDTH", SR_PropertyType.SR_DT_Double, mTubeEndWidth));
+        tempdict.Add("RTORUS_TUBEENDHEIGHT", new SR_GeomProperty("RTORUS_TUBEENDHEIGHT", SR_PropertyType.SR_DT_Double, mTubeEndHeight));
+        tempdict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
+        tempdict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
         return new SR_Graphic("SR_RTORUS", tempdict);
     }

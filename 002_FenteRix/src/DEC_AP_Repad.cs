@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using SyleVia.IFCManager;
-using DbgLogger;
-using Logger;
+using static FenteRix.Logger;
 
 /// <summary>
 /// Rebuilds a reinforcing pad from its saved group codes as one solid in model space and exposes
@@ -261,21 +260,21 @@ public class DEC_AP_Repad : IAPBaseCEntity
     {
         Dictionary<string, SR_GeomProperty> propColl = new Dictionary<string, SR_GeomProperty>();
 
-        propColl.Add("REPAD_CENTER", new SR_GeomProperty("REPAD_CENTER", SR_PropertyType.Point3D,
+        propColl.Add("REPAD_CENTER", new SR_GeomProperty("REPAD_CENTER", SR_PropertyType.SR_DT_Point3D,
             new SR_Point3D(mCenter.X, mCenter.Y, mCenter.Z)));
-        propColl.Add("REPAD_NORMAL", new SR_GeomProperty("REPAD_NORMAL", SR_PropertyType.Vector3D,
+        propColl.Add("REPAD_NORMAL", new SR_GeomProperty("REPAD_NORMAL", SR_PropertyType.SR_DT_Vector3D,
             new SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
-        propColl.Add("REPAD_RADIUS", new SR_GeomProperty("REPAD_RADIUS", SR_PropertyType.Double, mRadius));
-        propColl.Add("REPAD_HOLERADIUS", new SR_GeomProperty("REPAD_HOLERADIUS", SR_PropertyType.Double, mHoleRadius));
-        propColl.Add("REPAD_AXIALVEC", new SR_GeomProperty("REPAD_AXIALVEC", SR_PropertyType.Vector3D,
+        propColl.Add("REPAD_RADIUS", new SR_GeomProperty("REPAD_RADIUS", SR_PropertyType.SR_DT_Double, mRadius));
+        propColl.Add("REPAD_HOLERADIUS", new SR_GeomProperty("REPAD_HOLERADIUS", SR_PropertyType.SR_DT_Double, mHoleRadius));
+        propColl.Add("REPAD_AXIALVEC", new SR_GeomProperty("REPAD_AXIALVEC", SR_PropertyType.SR_DT_Vector3D,
             new SR_Vector3D(mAxialVec.X, mAxialVec.Y, mAxialVec.Z)));
-        propColl.Add("REPAD_RADIALLEN", new SR_GeomProperty("REPAD_RADIALLEN", SR_PropertyType.Double, mRadialLen));
-        propColl.Add("REPAD_THICKNESS", new SR_GeomProperty("REPAD_THICKNESS", SR_PropertyType.Double, mThickness));
-        propColl.Add("REPAD_NDENSITY", new SR_GeomProperty("REPAD_NDENSITY", SR_PropertyType.Short, mNDensity));
-        propColl.Add("REPAD_DRAWSTYLE", new SR_GeomProperty("REPAD_DRAWSTYLE", SR_PropertyType.Short, mDrawStyle));
-        propColl.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.String, mLayerName));
+        propColl.Add("REPAD_RADIALLEN", new SR_GeomProperty("REPAD_RADIALLEN", SR_PropertyType.SR_DT_Double, mRadialLen));
+        propColl.Add("REPAD_THICKNESS", new SR_GeomProperty("REPAD_THICKNESS", SR_PropertyType.SR_DT_Double, mThickness));
+        propColl.Add("REPAD_NDENSITY", new SR_GeomProperty("REPAD_NDENSITY", SR_PropertyType.SR_DT_Short, mNDensity));
+        propColl.Add("REPAD_DRAWSTYLE", new SR_GeomProperty("REPAD_DRAWSTYLE", SR_PropertyType.SR_DT_Short, mDrawStyle));
+        propColl.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
         // The colour is exported as RGB converted from the index, not as the index itself.
-        propColl.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.Rgb, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        propColl.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
         return new SR_Graphic("SR_REPAD", propColl);
     }

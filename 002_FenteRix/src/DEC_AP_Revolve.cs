@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SyleVia.IFCManager;
-using SyleVia.IFCManager.Settings;
-using DbgLogger;
-using Logger;
+using static FenteRix.Logger;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 

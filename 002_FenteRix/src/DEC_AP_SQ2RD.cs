@@ -292,16 +292,16 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
         // The keys must stay unique, because Dictionary.Add throws on a duplicate key.
         Dictionary<string, SR_GeomProperty> Properties = new Dictionary<string, SR_GeomProperty>();
 
-        Properties.Add("SQ2RD_STARTPT", new SR_GeomProperty("SQ2RD_STARTPT", SR_PropertyType.Point3d, new SR_Point3D(mStartPt.X, mStartPt.Y, mStartPt.Z)));
-        Properties.Add("SQ2RD_ENDPT", new SR_GeomProperty("SQ2RD_ENDPT", SR_PropertyType.Point3d, new SR_Point3D(mEndPt.X, mEndPt.Y, mEndPt.Z)));
-        Properties.Add("SQ2RD_BASEVEC", new SR_GeomProperty("SQ2RD_BASEVEC", SR_PropertyType.Vector3d, new SR_Vector3D(mBaseVec.X, mBaseVec.Y, mBaseVec.Z)));
-        Properties.Add("SQ2RD_RADIUS", new SR_GeomProperty("SQ2RD_RADIUS", SR_PropertyType.Double, mRadius));
-        Properties.Add("SQ2RD_REFVEC", new SR_GeomProperty("SQ2RD_REFVEC", SR_PropertyType.Vector3d, new SR_Vector3D(mRefVec.X, mRefVec.Y, mRefVec.Z)));
-        Properties.Add("SQ2RD_GEOMTYPE", new SR_GeomProperty("SQ2RD_GEOMTYPE", SR_PropertyType.Short, mGeomType));
-        Properties.Add("SQ2RD_HEIGHT", new SR_GeomProperty("SQ2RD_HEIGHT", SR_PropertyType.Double, mHeight));
-        Properties.Add("SQ2RD_WIDTH", new SR_GeomProperty("SQ2RD_WIDTH", SR_PropertyType.Double, mWidth));
-        Properties.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.String, mLayerName));
-        Properties.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        Properties.Add("SQ2RD_STARTPT", new SR_GeomProperty("SQ2RD_STARTPT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mStartPt.X, mStartPt.Y, mStartPt.Z)));
+        Properties.Add("SQ2RD_ENDPT", new SR_GeomProperty("SQ2RD_ENDPT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mEndPt.X, mEndPt.Y, mEndPt.Z)));
+        Properties.Add("SQ2RD_BASEVEC", new SR_GeomProperty("SQ2RD_BASEVEC", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mBaseVec.X, mBaseVec.Y, mBaseVec.Z)));
+        Properties.Add("SQ2RD_RADIUS", new SR_GeomProperty("SQ2RD_RADIUS", SR_PropertyType.SR_DT_Double, mRadius));
+        Properties.Add("SQ2RD_REFVEC", new SR_GeomProperty("SQ2RD_REFVEC", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mRefVec.X, mRefVec.Y, mRefVec.Z)));
+        Properties.Add("SQ2RD_GEOMTYPE", new SR_GeomProperty("SQ2RD_GEOMTYPE", SR_PropertyType.SR_DT_Short, mGeomType));
+        Properties.Add("SQ2RD_HEIGHT", new SR_GeomProperty("SQ2RD_HEIGHT", SR_PropertyType.SR_DT_Double, mHeight));
+        Properties.Add("SQ2RD_WIDTH", new SR_GeomProperty("SQ2RD_WIDTH", SR_PropertyType.SR_DT_Double, mWidth));
+        Properties.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
+        Properties.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
         SR_Graphic retGraphic = new SR_Graphic("SR_SQ2RD", Properties);
 

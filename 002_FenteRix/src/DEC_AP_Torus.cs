@@ -334,21 +334,21 @@ public class DEC_AP_Torus : IAPBaseCEntity
     public SyleVia.IFCManager.SR_Graphic GetSRGraphics()
     {
         var geomProperties = new Dictionary<string, SyleVia.IFCManager.SR_GeomProperty>();
-        geomProperties.Add("TORUS_CENTERPOINT", new SyleVia.IFCManager.SR_GeomProperty("TORUS_CENTERPOINT", SyleVia.IFCManager.SR_PropertyType.Point3D, new SyleVia.IFCManager.SR_Point3D(mCenterPoint.X, mCenterPoint.Y, mCenterPoint.Z)));
-        geomProperties.Add("TORUS_RADIUS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_RADIUS", SyleVia.IFCManager.SR_PropertyType.Donble, mRadius));
-        geomProperties.Add("TORUS_NORMAL", new SyleVia.IFCManager.SR_GeomProperty("TORUS_NORMAL", SyleVia.IFCManager.SR_PropertyType.Vector3D, new SyleVia.IFCManager.SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
-        geomProperties.Add("TORUS_STARTAXIS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_STARTAXIS", SyleVia.IFCManager.SR_PropertyType.Vector3D, new SyleVia.IFCManager.SR_Vector3D(mStartAxis.X, mStartAxis.Y, mStartAxis.Z)));
+        geomProperties.Add("TORUS_CENTERPOINT", new SyleVia.IFCManager.SR_GeomProperty("TORUS_CENTERPOINT", SyleVia.IFCManager.SR_PropertyType.SR_DT_Point3D, new SyleVia.IFCManager.SR_Point3D(mCenterPoint.X, mCenterPoint.Y, mCenterPoint.Z)));
+        geomProperties.Add("TORUS_RADIUS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_RADIUS", SyleVia.IFCManager.SR_PropertyType.SR_DT_Double, mRadius));
+        geomProperties.Add("TORUS_NORMAL", new SyleVia.IFCManager.SR_GeomProperty("TORUS_NORMAL", SyleVia.IFCManager.SR_PropertyType.SR_DT_Vector3D, new SyleVia.IFCManager.SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
+        geomProperties.Add("TORUS_STARTAXIS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_STARTAXIS", SyleVia.IFCManager.SR_PropertyType.SR_DT_Vector3D, new SyleVia.IFCManager.SR_Vector3D(mStartAxis.X, mStartAxis.Y, mStartAxis.Z)));
         // These property keys are exported exactly as spelled, so any change alters the IFC output
         // keys.
-        geomProperties.Add("TORUS_STARTANGLLE", new SyleVia.IFCManager.SR_GeomProperty("TORUS_STARTANGLLE", SyleVia.IFCManager.SR_PropertyType.Donble, mStartAngle));
-        geomProperties.Add("TORUS_SWEEPNGLLE", new SyleVia.IFCManager.SR_GeomProperty("TORUS_SWEEPNGLLE", SyleVia.IFCManager.SR_PropertyType.Donble, mSweepAngle));
-        geomProperties.Add("TORUS_TUBESTARTRADIUS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBESTARTRADIUS", SyleVia.IFCManager.SR_PropertyType.Donble, mTubeStartRadius));
-        geomProperties.Add("TORUS_TUBEENDRADIUS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBEENDRADIUS", SyleVia.IFCManager.SR_PropertyType.Donble, mTubeEndRadius));
-        geomProperties.Add("TORUS_TUBESTARTPOINT", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBESTARTPOINT", SyleVia.IFCManager.SR_PropertyType.Point3D, new SyleVia.IFCManager.SR_Point3D(mStartPnt.X, mStartPnt.Y, mStartPnt.Z)));
-        geomProperties.Add("TORUS_TUBEENDPOINT", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBEENDPOINT", SyleVia.IFCManager.SR_PropertyType.Point3D, new SyleVia.IFCManager.SR_Point3D(mEndPnt.X, mEndPnt.Y, mEndPnt.Z)));
-        geomProperties.Add("LAYER", new SyleVia.IFCManager.SR_GeomProperty("LAYER", SyleVia.IFCManager.SR_PropertyType.String, mLayerName));
+        geomProperties.Add("TORUS_STARTANGLLE", new SyleVia.IFCManager.SR_GeomProperty("TORUS_STARTANGLLE", SyleVia.IFCManager.SR_PropertyType.SR_DT_Double, mStartAngle));
+        geomProperties.Add("TORUS_SWEEPNGLLE", new SyleVia.IFCManager.SR_GeomProperty("TORUS_SWEEPNGLLE", SyleVia.IFCManager.SR_PropertyType.SR_DT_Double, mSweepAngle));
+        geomProperties.Add("TORUS_TUBESTARTRADIUS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBESTARTRADIUS", SyleVia.IFCManager.SR_PropertyType.SR_DT_Double, mTubeStartRadius));
+        geomProperties.Add("TORUS_TUBEENDRADIUS", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBEENDRADIUS", SyleVia.IFCManager.SR_PropertyType.SR_DT_Double, mTubeEndRadius));
+        geomProperties.Add("TORUS_TUBESTARTPOINT", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBESTARTPOINT", SyleVia.IFCManager.SR_PropertyType.SR_DT_Point3D, new SyleVia.IFCManager.SR_Point3D(mStartPnt.X, mStartPnt.Y, mStartPnt.Z)));
+        geomProperties.Add("TORUS_TUBEENDPOINT", new SyleVia.IFCManager.SR_GeomProperty("TORUS_TUBEENDPOINT", SyleVia.IFCManager.SR_PropertyType.SR_DT_Point3D, new SyleVia.IFCManager.SR_Point3D(mEndPnt.X, mEndPnt.Y, mEndPnt.Z)));
+        geomProperties.Add("LAYER", new SyleVia.IFCManager.SR_GeomProperty("LAYER", SyleVia.IFCManager.SR_PropertyType.SR_DT_String, mLayerName));
         // The colour is exported as RGB converted from the stored AutoCAD colour index.
-        geomProperties.Add("COLOR", new SyleVia.IFCManager.SR_GeomProperty("COLOR", SyleVia.IFCManager.SR_PropertyType.RGB, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        geomProperties.Add("COLOR", new SyleVia.IFCManager.SR_GeomProperty("COLOR", SyleVia.IFCManager.SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
         return new SyleVia.IFCManager.SR_Graphic("SR_TORUS", geomProperties);
     }
 

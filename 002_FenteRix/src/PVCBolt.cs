@@ -174,12 +174,12 @@ public class PVCBolt : IAPBaseCEntity
     {
         Dictionary<string, SR_GeomProperty> propDict = new Dictionary<string, SR_GeomProperty>();
 
-        propDict.Add("BOLT_INSPOT", new SR_GeomProperty("BOLT_INSPOT", SR_PropertyType.Point, new SR_Point3D(mInsPt.X, mInsPt.Y, mInsPt.Z)));
-        propDict.Add("BOLT_DIRVEC", new SR_GeomProperty("BOLT_DIRVEC", SR_PropertyType.Vector, new SR_Vector3D(mDirVec.X, mDirVec.Y, mDirVec.Z)));
-        propDict.Add("BOLT_STEMLENGTH", new SR_GeomProperty("BOLT_STEMLENGTH", SR_PropertyType.Double, mStemLength));
-        propDict.Add("BOLT_RADIUS", new SR_GeomProperty("BOLT_RADIUS", SR_PropertyType.Double, mRadius));
-        propDict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.String, mLayerName));
-        propDict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+        propDict.Add("BOLT_INSPOT", new SR_GeomProperty("BOLT_INSPOT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mInsPt.X, mInsPt.Y, mInsPt.Z)));
+        propDict.Add("BOLT_DIRVEC", new SR_GeomProperty("BOLT_DIRVEC", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mDirVec.X, mDirVec.Y, mDirVec.Z)));
+        propDict.Add("BOLT_STEMLENGTH", new SR_GeomProperty("BOLT_STEMLENGTH", SR_PropertyType.SR_DT_Double, mStemLength));
+        propDict.Add("BOLT_RADIUS", new SR_GeomProperty("BOLT_RADIUS", SR_PropertyType.SR_DT_Double, mRadius));
+        propDict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
+        propDict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
         return new SR_Graphic("SR_BOLT", propDict);
     }
     #endregion

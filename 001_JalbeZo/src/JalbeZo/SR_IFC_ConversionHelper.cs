@@ -36,19 +36,19 @@ namespace JalbeZo
                 };
 
                 // ---------------- AP core ----------------
-                AddProp(comp, "General.Name", g.Name, SR_PropertyType.String, "General");
-                AddProp(comp, "General.Class", g.APClass, SR_PropertyType.String, "General");
-                AddProp(comp, "General.CompTypeRaw", g.CompType, SR_PropertyType.String, "General");
+                AddProp(comp, "General.Name", g.Name, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.Class", g.APClass, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.CompTypeRaw", g.CompType, SR_PropertyType.SR_DT_String, "General");
                 // Stores both the raw and the mapped type so the original casing stays visible
                 // after normalisation.
-                AddProp(comp, "General.MappedType", comp.Type, SR_PropertyType.String, "General");
-                AddProp(comp, "General.P3DClass", g.P3DClass, SR_PropertyType.String, "General");
-                AddProp(comp, "General.Layer", g.Layer, SR_PropertyType.String, "General");
-                AddProp(comp, "General.ColorIndex", g.ColorIndex, SR_PropertyType.Int, "General");
-                AddProp(comp, "General.LineNumber", g.LineNumber, SR_PropertyType.String, "General");
-                AddProp(comp, "General.Spec", g.APSpec, SR_PropertyType.String, "General");
-                AddProp(comp, "General.APOrigin", ToSR(g.APOrigin), SR_PropertyType.Point, "General");
-                AddProp(comp, "General.InsertionPnt", ToSR(g.InsertionPnt), SR_PropertyType.Point, "General");
+                AddProp(comp, "General.MappedType", comp.Type, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.P3DClass", g.P3DClass, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.Layer", g.Layer, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.ColorIndex", g.ColorIndex, SR_PropertyType.SR_DT_Int, "General");
+                AddProp(comp, "General.LineNumber", g.LineNumber, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.Spec", g.APSpec, SR_PropertyType.SR_DT_String, "General");
+                AddProp(comp, "General.APOrigin", ToSR(g.APOrigin), SR_PropertyType.SR_DT_Point3D, "General");
+                AddProp(comp, "General.InsertionPnt", ToSR(g.InsertionPnt), SR_PropertyType.SR_DT_Point3D, "General");
 
                 // Optional AP extras (guarded)
                 TryAddExtDataStr(comp, g, "LONG_DESCR", "General.LongDescription");
@@ -71,7 +71,7 @@ namespace JalbeZo
                     // Port order is recorded so consumers can tell which port drove the main
                     // cylinder.
                     AddProp(comp, "Ports.Order", string.Join(";", g.APPorts),
-                            SR_PropertyType.String, "Ports");
+                            SR_PropertyType.SR_DT_String, "Ports");
 
                     foreach (var p in g.APPorts)
                     {
@@ -81,11 +81,11 @@ namespace JalbeZo
                         string ec = SafeGetEC(g, p);
 
                         string grp = "Port:" + p;
-                        AddProp(comp, grp + ".LOC", ToSR(loc), SR_PropertyType.Point, grp);
+                        AddProp(comp, grp + ".LOC", ToSR(loc), SR_PropertyType.SR_DT_Point3D, grp);
 
                         // A zero ND means it was missing or unreadable, so it is not exported.
-                        if (nd > 0) AddProp(comp, grp + ".ND", nd, SR_PropertyType.Float, grp);
-                        if (!string.IsNullOrWhiteSpace(ec)) AddProp(comp, grp + ".EC", ec, SR_PropertyType.String, grp);
+                        if (nd > 0) AddProp(comp, grp + ".ND", nd, SR_PropertyType.SR_DT_Double, grp);
+                        if (!string.IsNullOrWhiteSpace(ec)) AddProp(comp, grp + ".EC", ec, SR_PropertyType.SR_DT_String, grp);
                     }
 
                     if (buildGraphics)
@@ -135,7 +135,7 @@ namespace JalbeZo
                     {
                         Point3d loc = g.GetAPPntLoc(p);
                         AddProp(comp, "Support." + p + ".LOC", ToSR(loc),
-                                SR_PropertyType.Point, "Support");
+                                SR_PropertyType.SR_DT_Point3D, "Support");
                     }
                 }
 
@@ -199,11 +199,11 @@ namespace JalbeZo
 
             var args = new Dictionary<string, SR_GeomProperty>
             {
-                ["START_POINT"] = new SR_GeomProperty("START_POINT", SR_PropertyType.Point, ToSR(start)),
-                ["END_POINT"] = new SR_GeomProperty("END_POINT", SR_PropertyType.Point, ToSR(end)),
-                ["RADIUS"] = new SR_GeomProperty("RADIUS", SR_PropertyType.Float, radius),
-                ["LAYER"] = new SR_GeomProperty("LAYER", SR_PropertyType.String, src.Layer),
-                ["COLOR"] = new SR_GeomProperty("COLOR", SR_PropertyType.Int, src.ColorIndex),
+                ["START_POINT"] = new SR_GeomProperty("START_POINT", SR_PropertyType.SR_DT_Point3D, ToSR(start)),
+                ["END_POINT"] = new SR_GeomProperty("END_POINT", SR_PropertyType.SR_DT_Point3D, ToSR(end)),
+                ["RADIUS"] = new SR_GeomProperty("RADIUS", SR_PropertyType.SR_DT_Double, radius),
+                ["LAYER"] = new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, src.Layer),
+                ["COLOR"] = new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Int, src.ColorIndex),
             };
 
             comp.Graphics.Add(new SR_Graphic("ST_CYLINDER", args));
@@ -229,20 +229,20 @@ namespace JalbeZo
 
         private static (object value, SR_PropertyType type) CoerceValue(object v)
         {
-            if (v == null) return (null, SR_PropertyType.String);
+            if (v == null) return (null, SR_PropertyType.SR_DT_String);
 
             switch (v)
             {
-                case double d: return (d, SR_PropertyType.Float);
+                case double d: return (d, SR_PropertyType.SR_DT_Double);
                 // float is widened to double so every Float property carries a double.
-                case float f: return ((double)f, SR_PropertyType.Float);
-                case int i: return (i, SR_PropertyType.Int);
-                case short s: return (s, SR_PropertyType.Short);
-                case string s: return (s, SR_PropertyType.String);
-                case Point3d p: return (ToSR(p), SR_PropertyType.Point);
-                case Vector3d vec: return (new SR_Vector3D(vec.X, vec.Y, vec.Z), SR_PropertyType.Vector);
+                case float f: return ((double)f, SR_PropertyType.SR_DT_Double);
+                case int i: return (i, SR_PropertyType.SR_DT_Int);
+                case short s: return (s, SR_PropertyType.SR_DT_Short);
+                case string s: return (s, SR_PropertyType.SR_DT_String);
+                case Point3d p: return (ToSR(p), SR_PropertyType.SR_DT_Point3D);
+                case Vector3d vec: return (new SR_Vector3D(vec.X, vec.Y, vec.Z), SR_PropertyType.SR_DT_Vector3D);
                 // Unrecognised types are exported as their ToString text.
-                default: return (v.ToString(), SR_PropertyType.String);
+                default: return (v.ToString(), SR_PropertyType.SR_DT_String);
             }
         }
 
@@ -261,7 +261,7 @@ namespace JalbeZo
             {
                 string v = g.GetAPDictStr("AT_EXTDATA", key);
                 if (!string.IsNullOrWhiteSpace(v))
-                    comp.Properties[outName] = new SR_Property(outName, v, SR_PropertyType.String, "AP.EXTDATA");
+                    comp.Properties[outName] = new SR_Property(outName, v, SR_PropertyType.SR_DT_String, "AP.EXTDATA");
             }
             catch { }
         }
@@ -273,7 +273,7 @@ namespace JalbeZo
                 double v = g.GetAPDictDouble("AT_EXTDATA", key);
                 // Zero is treated as missing, so a genuine zero value is not exported.
                 if (Math.Abs(v) > double.Epsilon)
-                    comp.Properties[outName] = new SR_Property(outName, v, SR_PropertyType.Float, "AP.EXTDATA");
+                    comp.Properties[outName] = new SR_Property(outName, v, SR_PropertyType.SR_DT_Double, "AP.EXTDATA");
             }
             catch { }
         }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using PnP3dObjectsWrxProxy;
 using FenteRix.Logger;
-using FenteRix.Architectural;
 
 namespace FenteRix;
 

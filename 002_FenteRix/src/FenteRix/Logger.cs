@@ -4,7 +4,6 @@ using System.IO;
 using Autodesk.AutoCAD.Geometry;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
-using Autodesk.AutoCAD.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 

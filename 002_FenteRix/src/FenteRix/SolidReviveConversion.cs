@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SyleVia.IFCManager;
 using SolvaRia.SharedCode;
-using SolidRevivePaths;
 
 
 namespace FenteRix
@@ -71,7 +70,7 @@ namespace FenteRix
                 }
 
                 //IFC file creation
-                string ifcFile = Path.Combine(SolidRevivePaths.SRPaths.IFCFolder, Path.GetFileName(doc.Name));
+                string ifcFile = Path.Combine(SyleViaPaths.SRPaths.IFCFolder, Path.GetFileName(doc.Name));
                 // The file keeps the drawing's base name with an .ifc extension. For example,
                 // "Unit1.dwg" becomes "Unit1.ifc" in the IFC folder, and an earlier export of the
                 // same drawing is overwritten.
@@ -431,7 +430,7 @@ namespace FenteRix
                 // When the configured log folder does not exist, the plug-in's own folder is used
                 // and written back to LOGFILEPATH, so the next listing is saved where it can be
                 // found.
-                logPath = SolidRevivePaths.SRPaths.CADLogFolder;
+                logPath = SyleViaPaths.SRPaths.CADLogFolder;
                 //Set this path as "LOGFILEPATH" to intemporary fix which will help us to read the log file while using PVISE cmd commands
                 Application.SetSystemVariable("LOGFILEPATH", logPath);
 

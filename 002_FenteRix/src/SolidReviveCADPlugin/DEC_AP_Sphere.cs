@@ -6,7 +6,7 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.DatabaseServices;
 
-using Logger;
+using static FenteRix.Logger;
 using SyleVia.IFCManager;
 
 namespace SolidReviveCADPlugin
@@ -153,11 +153,11 @@ namespace SolidReviveCADPlugin
         public SR_Graphic GetSRGraphics()
         {
             var tempdict = new Dictionary<string, SR_GeomProperty>();
-            tempdict.Add("SPHERE_CENTERPOINT", new SR_GeomProperty("SPHERE_CENTERPOINT", SR_PropertyType.PT_POINT3D, new SR_Point3D(mCenterPoint.X, mCenterPoint.Y, mCenterPoint.Z)));
-            tempdict.Add("SPHERE_NORMAL", new SR_GeomProperty("SPHERE_NORMAL", SR_PropertyType.PT_VECTOR3D, new SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
-            tempdict.Add("SPHERE_RADIUS", new SR_GeomProperty("SPHERE_RADIUS", SR_PropertyType.PT_NUMBER, mRadius));
-            tempdict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.PT_STRING, mLayerName));
-            tempdict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.PT_RGB, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
+            tempdict.Add("SPHERE_CENTERPOINT", new SR_GeomProperty("SPHERE_CENTERPOINT", SR_PropertyType.SR_DT_Point3D, new SR_Point3D(mCenterPoint.X, mCenterPoint.Y, mCenterPoint.Z)));
+            tempdict.Add("SPHERE_NORMAL", new SR_GeomProperty("SPHERE_NORMAL", SR_PropertyType.SR_DT_Vector3D, new SR_Vector3D(mNormal.X, mNormal.Y, mNormal.Z)));
+            tempdict.Add("SPHERE_RADIUS", new SR_GeomProperty("SPHERE_RADIUS", SR_PropertyType.SR_DT_Double, mRadius));
+            tempdict.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
+            tempdict.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
             return new SR_Graphic("SR_SPHERE", tempdict);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using FenteRix;
 
 /// <summary>
 /// Keeps converted and failed counts and costs per component type. Only types registered through

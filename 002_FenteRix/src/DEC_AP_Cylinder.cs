@@ -1,3 +1,4 @@
+using FenteRix;
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -100,7 +101,7 @@ public class DEC_AP_Cylinder : IAPBaseCEntity
                 }
             }
         }
-        catch (Exception)
+        catch (System.Exception)
         {
             return 0;
         }

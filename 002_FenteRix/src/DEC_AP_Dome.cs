@@ -1,3 +1,4 @@
+using FenteRix;
 using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -180,7 +181,7 @@ public class DEC_AP_Dome : IAPBaseCEntity
                 }
             }
         }
-        catch (Exception)
+        catch (System.Exception)
         {
             return 0;
         }

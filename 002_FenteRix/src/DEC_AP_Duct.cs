@@ -1,3 +1,4 @@
+using FenteRix;
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;

@@ -1,3 +1,4 @@
+using FenteRix;
 using SyleVia;
 using System;
 using System.Collections.Generic;

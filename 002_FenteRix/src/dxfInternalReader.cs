@@ -1,3 +1,4 @@
+using SyleVia;
 using System; using Autodesk.AutoCAD.DatabaseServices;using Autodesk.AutoCAD.Runtime;
 public class dxfInternalReader
 {

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using FenteRix.Logger;
+using static FenteRix.Logger;
+using SolidReviveCADPlugin;
 
 namespace FenteRix;
 

@@ -119,7 +119,7 @@ namespace FenteRix
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 ret = false;
             }

@@ -9,7 +9,6 @@ using Autodesk.ProcessPower.PartsRepository;
 using Autodesk.ProcessPower.PnP3dDataLinks;
 using Autodesk.ProcessPower.PnP3dEquipment;
 using Autodesk.ProcessPower.PnP3dObjects;
-using Autodesk.ProcessPower.PnPDataLinks;
 using System;
 using System.Linq;
 using System.Windows.Forms;

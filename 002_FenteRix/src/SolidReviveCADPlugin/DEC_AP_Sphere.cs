@@ -1,3 +1,4 @@
+using FenteRix;
 using System;
 using System.Collections.Generic;
 

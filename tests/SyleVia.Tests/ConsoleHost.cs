@@ -16,7 +16,18 @@ namespace SyleVia.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "sr_" + Path.GetRandomFileName());
         public string AppData => Path.Combine(Folder, "appdata");
 
+        /// <summary>The usage stand-in's address for the client, when a test runs one.</summary>
+        public string UsageUrl;
+
         public ConsoleHost() { Directory.CreateDirectory(AppData); }
+
+        /// <summary>Writes a file under %APPDATA%\SolidRevive (settings, unit key, time key).</summary>
+        public void AppFile(string relativePath, string text)
+        {
+            string path = Path.Combine(AppData, "SolidRevive", relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+        }
 
         public static string Output(string part, string file) => Path.Combine(Root, part, "bin", Bin.Name, "net48", file);
 
@@ -40,6 +51,8 @@ namespace SyleVia.Tests
             };
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = AppData;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (UsageUrl != null)
+                start.EnvironmentVariables["SR_USAGE_URL"] = UsageUrl;
             using (var process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd();

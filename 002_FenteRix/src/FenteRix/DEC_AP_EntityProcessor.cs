@@ -41,7 +41,7 @@ public class DEC_AP_EntityProcessor
                 // Apply conversion logic based on entity type
                 IAPBaseCEntity convertedEntity = ApplyConversion(entity);
 
-                if (convertedEntity != null && convertedEntity.DrawMe(db) != null)
+                if (convertedEntity != null && convertedEntity.DrawMe(db).Count > 0)
                 {
                     // Mark the original entity for deletion if conversion succeeds
                     entitiesToDelete.Add(objId);
@@ -99,9 +99,9 @@ public class DEC_AP_EntityProcessor
                     IAPBaseCEntity convertedEntity = ApplyConversion(entity);
 
                     // The original is queued for erasure only when a converter exists and DrawMe
-                    // returns a non-null result. A null result leaves the original in place and is
-                    // not counted as an error.
-                    if (convertedEntity != null && convertedEntity.DrawMe(db) != null)
+                    // drew something. Nothing drawn leaves the original in place and is not
+                    // counted as an error.
+                    if (convertedEntity != null && convertedEntity.DrawMe(db).Count > 0)
                     {
                         // Mark the original entity for deletion if conversion succeeds
                         entitiesToDelete.Add(objId);
@@ -161,15 +161,16 @@ public class DEC_AP_EntityProcessor
 
     private static bool IsEntityPartOfGroup(Entity entity)
     {
-        // An entity without an extension dictionary is always treated as ungrouped.
-        if (entity.ExtensionDictionary != ObjectId.Null)
+        // A group holds its members through persistent reactors, so a grouped entity has the
+        // group among its reactors.
+        // The transaction only reads. Returning inside the using block disposes it without a
+        // commit.
+        using (Transaction tr = entity.Database.TransactionManager.StartTransaction())
         {
-            // The transaction only reads. Returning inside the using block disposes it without a
-            // commit.
-            using (Transaction tr = entity.Database.TransactionManager.StartTransaction())
+            foreach (ObjectId id in entity.GetPersistentReactorIds())
             {
-                DBDictionary extDict = (DBDictionary)tr.GetObject(entity.ExtensionDictionary, OpenMode.ForRead);
-                return extDict.Contains("ACAD_GROUP");
+                if (tr.GetObject(id, OpenMode.ForRead) is Group)
+                    return true;
             }
         }
         return false;

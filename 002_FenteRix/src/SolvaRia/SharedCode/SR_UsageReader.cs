@@ -18,7 +18,10 @@ namespace SolvaRia.SharedCode
         /// call here.
         /// </summary>
         private static readonly HttpClient client = new HttpClient();
-        public const string FunctionBaseUrl = "https://usagetracker.example/api/";
+        /// <summary>
+        /// The service's address; the SR_USAGE_URL environment setting points it elsewhere.
+        /// </summary>
+        public static readonly string FunctionBaseUrl = Environment.GetEnvironmentVariable("SR_USAGE_URL") ?? "https://usagetracker.example/api/";
 
         public const string GetUnitAvailable_KEY = "<GET_UNIT_AVAILABLE_KEY>";
         public const string IncrementUnitConsumed_KEY = "<INCREMENT_UNIT_CONSUMED_KEY>";
@@ -67,7 +70,7 @@ namespace SolvaRia.SharedCode
             // POST endpoints take the key in the JSON body, not in the path.
             var requestData = new { UnitKey = UnitKey, UnitConsumed = unitConsumed };
             var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(requestData), System.Text.Encoding.UTF8, "application/json");
-            var url = $"https://usagetracker.example/api/IncrementUnitConsumed?code=<INCREMENT_UNIT_CONSUMED_KEY>";
+            var url = $"{FunctionBaseUrl}IncrementUnitConsumed?code={IncrementUnitConsumed_KEY}";
             var response = await client.PostAsync(url, content).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
         }
@@ -76,7 +79,7 @@ namespace SolvaRia.SharedCode
         {
             var requestData = new { UnitKey = UnitKey, LogString = logString, NoOfUnits = noOfUnits, OpName = opName };
             var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(requestData), System.Text.Encoding.UTF8, "application/json");
-            var url = $"https://usagetracker.example/api/LogUsageInfo?code=<LOG_USAGE_INFO_KEY>";
+            var url = $"{FunctionBaseUrl}LogUsageInfo?code={LogUsageInfo_KEY}";
             var response = await client.PostAsync(url, content).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
         }

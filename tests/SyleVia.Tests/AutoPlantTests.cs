@@ -56,6 +56,25 @@ namespace SyleVia.Tests
         }
 
         [Fact]
+        public void SR_APtoIFC_WritesOneElementPerAutoPlantGroupAndLeavesTheDrawing()
+        {
+            var host = new ConsoleHost();
+            string drawing = host.Drawing("plant.json", Source);
+            host.Run(drawing, "SR_APtoIFC", "QSAVE");
+
+            string ifc = File.ReadAllText(Path.Combine(host.AppData, "SyleVia", "IFC", "plant.ifc"));
+            Assert.Equal(3, ifc.Split('\n').Count(l => l.Contains("=IFCPIPESEGMENT(")));
+            Assert.Single(ifc.Split('\n'), l => l.Contains("=IFCVALVE('") && l.Contains("'GATE VALVE'"));
+            Assert.Single(ifc.Split('\n'), l => l.Contains("=IFCFASTENER('") && l.Contains("'WELD NECK FLANGE'"));
+            Assert.Equal(2, ifc.Split('\n').Count(l => l.Contains("=IFCPIPEFITTING(")));
+            Assert.Equal(9, ifc.Split('\n').Count(l => l.Contains("=IFCSTYLEDITEM(")));
+            Assert.Contains("'AT_EQP.LOCPT',$,IFCTEXT('Point3D (x=5000, y=0, z=0)')", ifc);
+            JObject dwg = JObject.Parse(File.ReadAllText(drawing));
+            Assert.Equal(11, dwg["entities"].Count(e => ((string)e["class"]).StartsWith("AT_")));
+            Assert.Equal(0, Count(dwg, "AcDb3dSolid"));
+        }
+
+        [Fact]
         public void SR_AutoPLANT_KeepsOldGroupsWithoutDeleteOldAndConvertsGroupedPrimitivesOnce()
         {
             JObject dwg = Convert("SR_AutoPLANT", false, 19, out UsageService usage);

@@ -362,15 +362,9 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                 dbCol.Add(crv);
                 try
                 {
-                    // The region is appended to model space in green as well as being used for the
-                    // extrusion.
                     Region region = Region.CreateFromCurves(dbCol)[0] as
                     Region;
                     
-                        region.ColorIndex = 3;
-                        btr.AppendEntity(region);
-                        trans.AddNewlyCreatedDBObject(region, true);
-
                         Solid3d seg = new Solid3d();
                         seg.ExtrudeAlongPath(region, curvePath, 0);
                     

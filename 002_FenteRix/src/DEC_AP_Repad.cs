@@ -180,10 +180,6 @@ public class DEC_AP_Repad : IAPBaseCEntity
 
             oSolid2.TransformBy(matri);
 
-            // The pipe and the elliptic solid are appended to model space on their own, without
-            // the final alignment, and their ids are not returned.
-            btr.AppendEntity(oSolid2);
-            tr.AddNewlyCreatedDBObject(oSolid2, true);
             ///draw half torus.
             Ellipse cirTorus = new Ellipse();
             // The ratio argument is minor over major length, so it stays valid only while the
@@ -202,8 +198,6 @@ public class DEC_AP_Repad : IAPBaseCEntity
             Region regTorus = Region.CreateFromCurves(regcol2)[0] as Region;
 
             oSolid.Extrude(regTorus, diameter, 0);
-            btr.AppendEntity(oSolid);
-            tr.AddNewlyCreatedDBObject(oSolid, true);
 
             Solid3d cyl1 = new Solid3d();
 
@@ -245,6 +239,7 @@ public class DEC_AP_Repad : IAPBaseCEntity
             solid.TransformBy(matri);
 
             solid.ColorIndex = mColorIndex;
+            solid.Layer = DEC_CADHelper.CreatePVLayer(mLayerName, db, "SR_");
 
             btr.AppendEntity(solid);
             tr.AddNewlyCreatedDBObject(solid, true);

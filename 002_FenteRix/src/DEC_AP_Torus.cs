@@ -182,8 +182,8 @@ public class DEC_AP_Torus : IAPBaseCEntity
                 BlockTableRecord openedBTR = myT.GetObject(openedBT[BlockTableRecord.ModelSpace],
                     OpenMode.ForWrite) as BlockTableRecord;
 
-                // Prepare circle at the start point
-                Circle circle = new Circle(mStartPnt, this.mStartAxis, this.mTubeStartRadius);
+                // Prepare circle at the start point, facing along the bend there
+                Circle circle = new Circle(mStartPnt, this.mNormal.CrossProduct(mStartPnt - mCenterPoint).GetNormal(), this.mTubeStartRadius);
                 openedBTR.AppendEntity(circle);
                 myT.AddNewlyCreatedDBObject(circle, true);
 

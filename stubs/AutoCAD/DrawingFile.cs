@@ -269,7 +269,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (JObject o in (list ?? new JArray()).OfType<JObject>())
             {
                 bool isDict = o["entries"] != null || "AcDbDictionary".Equals((string)o["class"], StringComparison.OrdinalIgnoreCase);
-                DBObject v = isDict ? (DBObject)new DBDictionary() : new Xrecord { Data = new ResultBuffer(Json.TVs(o["data"])) };
+                string cls = (string)o["class"];
+                DBObject v = isDict ? new DBDictionary() : cls == null || "AcDbXrecord".Equals(cls, StringComparison.OrdinalIgnoreCase)
+                    ? new Xrecord { Data = new ResultBuffer(Json.TVs(o["data"])) } : (DBObject)new ForeignObject { m_class = cls };
                 db.Register(v, dict, Json.H(o["handle"]));
                 dict.m_map[(string)o["key"]] = v.Id;
                 if (isDict) LoadEntries(db, (DBDictionary)v, o["entries"]);

@@ -126,6 +126,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override IEnumerable<string> ListLines() { return m_list == null ? base.ListLines() : m_list.Replace("\r\n", "\n").TrimEnd('\n').Split('\n'); }
     }
 
+    /// <summary>A non-graphic object of a class this host does not define, such as a proxy object.</summary>
+    internal class ForeignObject : DBObject
+    {
+        internal string m_class;
+        internal override string RxName { get { return m_class; } }
+    }
+
     public class Curve : Entity
     {
         internal List<Point3d> m_pts = new List<Point3d>();

@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using SyleVia.IFCManager;
-using SolidRevivePaths;
 using FenteRix;
 using System;
 using System.Collections.Generic;
@@ -43,7 +42,7 @@ namespace JalbeZo
             // An unknown line number or an empty line exports nothing and creates no file.
             if (Components == null || Components.Count == 0) return;
 
-            string folder = SRPaths.IFCFolder;
+            string folder = SyleViaPaths.SRPaths.IFCFolder;
             Directory.CreateDirectory(folder);
 
             // Line numbers may contain characters illegal in file names, so they are replaced
@@ -64,7 +63,7 @@ namespace JalbeZo
 
             string dwgPath = Ap.DocumentManager.MdiActiveDocument.Name;
 
-            string folder = SRPaths.IFCFolder;
+            string folder = SyleViaPaths.SRPaths.IFCFolder;
             Directory.CreateDirectory(folder);
             // The file is named after the drawing, so the equipment and whole-drawing exports
             // write to the same path and overwrite each other.
@@ -98,7 +97,7 @@ namespace JalbeZo
 
             string dwgPath = Ap.DocumentManager.MdiActiveDocument.Name;
 
-            string folder = SRPaths.IFCFolder;
+            string folder = SyleViaPaths.SRPaths.IFCFolder;
             Directory.CreateDirectory(folder);
             string iFCFilePath = Path.Combine(folder, Path.GetFileNameWithoutExtension(dwgPath) + ".IFC");
 

@@ -4,7 +4,6 @@ namespace JalbeZo
     using Autodesk.AutoCAD.DatabaseServices;
     using Autodesk.AutoCAD.EditorInput;
 
-    using SyleVia.PnP.BaseMap;
 
     using FenteRix;
 
@@ -14,7 +13,6 @@ namespace JalbeZo
     using System.Collections.ObjectModel;
     using System.Windows;
     using System.Windows.Controls;
-    using P3DDOMtoIFC;
 
     /// <summary>
     /// Interaction logic for IFCTabView.xaml

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.IO;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices.Filters;
 using Autodesk.AutoCAD.Geometry;
 using FenteRix;
 using SolvaRia.SharedCode;
@@ -45,7 +44,7 @@ namespace JalbeZo
             // LogInfoReset goes to a new file.
             if (mLogger == null)
             {
-                string logFolder = SolidRevivePaths.APtoPCFLogFolder;
+                string logFolder = SyleViaPaths.APtoPCFLogFolder;
                 string logfileName = $"{DateTime.Now:MM-dd_HH-mm-ss}" + ".txt";
                 mLogger = new Logger(Path.Combine(logFolder, logfileName));
             }
@@ -141,7 +140,7 @@ namespace JalbeZo
         {
             // The cost comes from the shared cost calculator rather than from the number of
             // equipment groups. The result is truncated to an int.
-            Statistics stats = SolidReviveConversion.CostCalculator(true, false);
+            ConCostCalculatror stats = SolidReviveConversion.CostCalculator(true, false);
 
             return (int)stats.EquipCost;
         }
@@ -311,7 +310,7 @@ namespace JalbeZo
         private static void CreatePCF(String sLineNumber)
         {
             // 1. get the folder to write the PCF file
-            String folderPath = SolidRevivePaths.SRPaths.PCFFolder;
+            String folderPath = SyleViaPaths.SRPaths.PCFFolder;
 
             // 2. get the PCF file name
             String fileName = SanitizeFileName(sLineNumber);

@@ -3,7 +3,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using Microsoft.Win32;
-using SolidRevivePaths;
 using FenteRix;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -243,7 +242,7 @@ namespace JalbeZo
         // File explorer dialog to select Export files
         private void btnOpenFolder_Click(object sender, RoutedEventArgs e)
         {
-            UIHelper.OpenFolder(SRPaths.PCFFolder);
+            UIHelper.OpenFolder(SyleViaPaths.SRPaths.PCFFolder);
         }
 
         // Imports the files as Local Pipe.

@@ -15,7 +15,6 @@ using System.Windows.Media;
 using Label = System.Windows.Controls.Label;
 using System.Runtime.InteropServices;
 using System.IO;
-using SolidRevivePaths;
 
 namespace JalbeZo
 {
@@ -106,7 +105,7 @@ namespace JalbeZo
                 }
                 Plan3DPreference.SetData(linenumber, spec, nominalDia, "IN");
             }
-            catch (Exception )
+            catch (System.Exception )
             {
                 return;
             }
@@ -278,7 +277,7 @@ namespace JalbeZo
 
             // The output file name is the drawing name without its extension plus "_Solid.DWG",
             // inside the fixed output folder. For example, "Unit1.dwg" becomes "Unit1_Solid.DWG".
-            string currDrawingOutput = Path.Combine(SRPaths.DWGFolder, currDrawingSimpleName + "_Solid.DWG");
+            string currDrawingOutput = Path.Combine(SyleViaPaths.SRPaths.DWGFolder, currDrawingSimpleName + "_Solid.DWG");
             //if File exists ask for confirmation
             if (!FileOperations.DelFileIfExists(currDrawingOutput, out string errMsg))
             {
@@ -311,7 +310,7 @@ namespace JalbeZo
         }
         private void btnOpenFolder_Click(object sender, RoutedEventArgs e)
         {
-            UIHelper.OpenFolder(SRPaths.DWGFolder);
+            UIHelper.OpenFolder(SyleViaPaths.SRPaths.DWGFolder);
         }
     }
 }

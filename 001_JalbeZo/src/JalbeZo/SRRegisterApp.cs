@@ -1,6 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 
-using MIC = Autodesk.AutoCAD.Runtime;
+using MIC = Microsoft.Win32;
 using System.Reflection;
 using Microsoft.Win32;
 

@@ -184,6 +184,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
             doc.Database.Dispose();
         }
 
+        /// <summary>The active document gets the focus again, as after a command line returns.</summary>
+        internal void Reactivate() { Raise(DocumentActivated, m_active); }
+
         private void Raise(DocumentCollectionEventHandler h, Document doc)
         {
             if (h != null)

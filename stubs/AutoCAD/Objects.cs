@@ -316,7 +316,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             m_map[key] = value.Id;
             return value.Id;
         }
-        public DbDictionaryEnumerator GetEnumerator() { return new DbDictionaryEnumerator(m_map.Select(p => new DBDictionaryEntry(p.Key, p.Value)).ToList()); }
+        public DbDictionaryEnumerator GetEnumerator() { return new DbDictionaryEnumerator(m_map.Where(p => p.Value.Obj == null || !p.Value.Obj.m_erased).Select(p => new DBDictionaryEntry(p.Key, p.Value)).ToList()); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 

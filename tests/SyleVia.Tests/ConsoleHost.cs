@@ -16,6 +16,9 @@ namespace SyleVia.Tests
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "sr_" + Path.GetRandomFileName());
         public string AppData => Path.Combine(Folder, "appdata");
 
+        /// <summary>The plug-in the script NETLOADs.</summary>
+        public string Plugin = Output("002_FenteRix", "FenteRix.dll");
+
         /// <summary>The usage stand-in's address for the client, when a test runs one.</summary>
         public string UsageUrl;
 
@@ -38,11 +41,11 @@ namespace SyleVia.Tests
             return path;
         }
 
-        /// <summary>NETLOADs the FenteRix plug-in, then runs the script lines; gives the command line.</summary>
+        /// <summary>NETLOADs the plug-in, then runs the script lines; gives the command line.</summary>
         public string Run(string drawing, params string[] lines)
         {
             string script = Path.Combine(Folder, "run.scr");
-            File.WriteAllLines(script, new[] { "NETLOAD \"" + Output("002_FenteRix", "FenteRix.dll") + "\"" });
+            File.WriteAllLines(script, new[] { "NETLOAD \"" + Plugin + "\"" });
             File.AppendAllLines(script, lines);
             var start = new ProcessStartInfo("mono", $"\"{Output("stubs/accoreconsole", "accoreconsole.exe")}\" /i \"{drawing}\" /s \"{script}\"")
             {
@@ -50,6 +53,7 @@ namespace SyleVia.Tests
                 RedirectStandardOutput = true,
             };
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = AppData;
+            start.EnvironmentVariables["HOME"] = Folder;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             if (UsageUrl != null)
                 start.EnvironmentVariables["SR_USAGE_URL"] = UsageUrl;

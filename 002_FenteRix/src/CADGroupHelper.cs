@@ -48,7 +48,7 @@ public static class CADGroupHelper
                 blockRef.XData = rBufDec;
 
                 // Attach the custom data
-                AttachDataAsAttribute(blockRef,insPt, props, tr);
+                AttachDataAsAttribute(blockRef,Point3d.Origin, props, tr);
 
                 // Commit the changes
                 tr.Commit();

@@ -90,9 +90,9 @@ public class KS_CompMatrix
 		{
 			// These cross products keep their length but are not normalized again, so they have
 			// unit length only when the vectors crossed are perpendicular unit vectors.
-			xNormal=zNormal.CrossProduct(yNormal);
-			yNormal=xNormal.CrossProduct(zNormal);
-			zNormal=yNormal.CrossProduct(xNormal);
+			xNormal=yNormal.CrossProduct(zNormal);
+			yNormal=zNormal.CrossProduct(xNormal);
+			zNormal=xNormal.CrossProduct(yNormal);
 			transform=Matrix3d.AlignCoordinateSystem(Point3d.Origin,Vector3d.XAxis,Vector3d.YAxis,Vector3d.ZAxis,Origin, xNormal, yNormal, zNormal);
 		}
 		return transform;

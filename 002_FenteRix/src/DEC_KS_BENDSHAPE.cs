@@ -170,7 +170,7 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
             var arr = mShapeCoords.GetRegions();
 
             // The path polyline is added to model space so that it is database-resident during the
-            // sweep; it is committed along with the solids.
+            // sweep; it is erased once the solids are made.
             Curve path = new Polyline3d(Poly3dType.SimplePoly, mPathPoints, false);
             btrecord.AppendEntity(path);
             tr.AddNewlyCreatedDBObject(path, true);
@@ -195,6 +195,7 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
 
                         ids.Add(ext.ObjectId);
                     }
+                    path.Erase();
                     tr.Commit();
                 }
                 catch (Exception ex)

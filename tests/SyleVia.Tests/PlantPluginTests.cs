@@ -37,15 +37,7 @@ namespace SyleVia.Tests
         /// <summary>What NETLOAD does: Initialize, then the document is activated.</summary>
         static List<IDynamicProperty2> Start()
         {
-            string appData = Path.Combine(Path.GetTempPath(), "sr_" + Path.GetRandomFileName());
-            string settings = Path.Combine(appData, "SolidRevive", "Settings");
-            Directory.CreateDirectory(settings);
-            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(ConsoleHost.Output("001_JalbeZo", "Settings/x"))))
-                File.Copy(file, Path.Combine(settings, Path.GetFileName(file)));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
-            string drawing = Path.Combine(appData, "plant.json");
-            File.WriteAllText(drawing, Converted);
-            CommandLine.OpenDocument(drawing);
+            InProcess.Open("plant.json", Converted);
             CommandLine.Out = CommandLineText;
 
             ((IExtensionApplication)new JalbeZo.MyPlugin()).Initialize();

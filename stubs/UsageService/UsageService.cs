@@ -1,6 +1,7 @@
 // Stand-in for the usage-unit service that SR_UsageReader calls over HTTP (billing; can't be had
 // here). It listens on 127.0.0.1 and answers the five calls with the JSON the client reads. A key
-// has no units (unpaid) unless a test's own call gives it some; it keeps what was debited and logged.
+// has no units (unpaid) unless a test's own call gives it some, and only such a key has key
+// information; it keeps what was debited and logged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,7 +100,8 @@ public class UsageService : IDisposable
             case "DisplayUsageHistory":
                 return Log.Where(l => (string)l["UnitKey"] == key).ToList();
             case "GetUnitKeyInformation":
-                return new { UserName = key, LicenseType = Get(mGiven, key) > 0 ? "Paid" : "Unpaid", UnitAvailable = Get(mGiven, key) - Get(mConsumed, key), UnitConsumed = Get(mConsumed, key) };
+                // Only a key given units is known here; another is not found.
+                return !mGiven.ContainsKey(key) ? null : new { UserName = key, LicenseType = Get(mGiven, key) > 0 ? "Paid" : "Unpaid", UnitAvailable = Get(mGiven, key) - Get(mConsumed, key), UnitConsumed = Get(mConsumed, key) };
         }
         return null;
     }

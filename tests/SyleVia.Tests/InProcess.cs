@@ -35,6 +35,18 @@ namespace SyleVia.Tests
         }
 
         /// <summary>
+        /// One usage stand-in for the process: the client reads SR_USAGE_URL once, so it is set
+        /// before the client is first used; the unit key is KEY1. Tests give units as they need.
+        /// </summary>
+        public static readonly Lazy<UsageService> Usage = new Lazy<UsageService>(() =>
+        {
+            var usage = new UsageService();
+            Environment.SetEnvironmentVariable("SR_USAGE_URL", usage.BaseUrl);
+            File.WriteAllText(Path.Combine(AppData, "SolidRevive", "Settings", "LicenseKeyFile.txt"), "KEY1");
+            return usage;
+        });
+
+        /// <summary>
         /// PaletteDrawing.json (lines L-100: pipe, elbow, flange, gasket, valve; L-200: pipe, tee,
         /// reducer, buttweld; equipment AT_E1 with nozzle AT_N1) converted by SR_AutoPLANT at Level2.
         /// </summary>

@@ -65,9 +65,8 @@ namespace JalbeZo
 
             string folder = SyleViaPaths.SRPaths.IFCFolder;
             Directory.CreateDirectory(folder);
-            // The file is named after the drawing, so the equipment and whole-drawing exports
-            // write to the same path and overwrite each other.
-            string iFCFilePath = Path.Combine(folder, Path.GetFileNameWithoutExtension(dwgPath) + ".IFC");
+            // Named apart from the whole-drawing export, which is named after the drawing.
+            string iFCFilePath = Path.Combine(folder, Path.GetFileNameWithoutExtension(dwgPath) + "_Equipments.IFC");
 
             var SRComponents = MapToComponents(mEquipList);
 

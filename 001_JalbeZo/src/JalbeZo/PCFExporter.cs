@@ -92,9 +92,9 @@ namespace JalbeZo
 
             // -- Credit check for PCF export, 2 units per component
             List<SR_CompGroup> lineComps = GetLineComps(sLineNumber);
+            // An unknown line number exports nothing and charges nothing.
+            if (lineComps == null) return;
             // Each component costs 2 credits, so a line of 15 components needs 30 units.
-            // GetLineComps returns null for an unknown line number, so lineComps.Count depends on
-            // the number coming from GetLineList.
             int requiredUnits = lineComps.Count * 2;
             // The credit check runs before the file is created, so a refused job leaves no partial
             // PCF on disk.

@@ -28,7 +28,8 @@ namespace JalbeZo
                 var comp = new SR_Component
                 {
                     Type = MapCompTypeName(g.CompType),
-                    Class = g.APClass,
+                    // Equipment has no AP class (no AT_COMP); its Plant 3D class stands in.
+                    Class = g.APClass ?? g.P3DClass,
                     Name = g.Name,
                     InsPoint = ToSR(DefaultInsPoint(g)),
                     Graphics = new List<SR_Graphic>(),
@@ -47,11 +48,13 @@ namespace JalbeZo
                 AddProp(comp, "General.ColorIndex", g.ColorIndex, SR_PropertyType.SR_DT_Int, "General");
                 AddProp(comp, "General.LineNumber", g.LineNumber, SR_PropertyType.SR_DT_String, "General");
                 AddProp(comp, "General.Spec", g.APSpec, SR_PropertyType.SR_DT_String, "General");
-                AddProp(comp, "General.APOrigin", ToSR(g.APOrigin), SR_PropertyType.SR_DT_Point3D, "General");
+                // Equipment carries no AT_COMP, so it has no AP origin.
+                if (g.CompType != "Equipment")
+                    AddProp(comp, "General.APOrigin", ToSR(g.APOrigin), SR_PropertyType.SR_DT_Point3D, "General");
                 AddProp(comp, "General.InsertionPnt", ToSR(g.InsertionPnt), SR_PropertyType.SR_DT_Point3D, "General");
 
                 // Optional AP extras (guarded)
-                TryAddExtDataStr(comp, g, "LONG_DESCR", "General.LongDescription");
+                TryAddExtDataStr(comp, g, "LONG_DESCR", "LongDescription");
                 // Extended-data reads may throw when the key is absent; these helpers swallow that
                 // and add nothing.
                 TryAddExtDataDbl(comp, g, "BOLT_DIA", "Bolt.BOLT_DIA");
@@ -203,7 +206,7 @@ namespace JalbeZo
                 ["END_POINT"] = new SR_GeomProperty("END_POINT", SR_PropertyType.SR_DT_Point3D, ToSR(end)),
                 ["RADIUS"] = new SR_GeomProperty("RADIUS", SR_PropertyType.SR_DT_Double, radius),
                 ["LAYER"] = new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, src.Layer),
-                ["COLOR"] = new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Int, src.ColorIndex),
+                ["COLOR"] = new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(src.ColorIndex)),
             };
 
             comp.Graphics.Add(new SR_Graphic("ST_CYLINDER", args));

@@ -54,8 +54,8 @@ namespace SolvaRia.SharedCode
         // Global instance of settings
         static CADSettings mSettings = null;
         /// <summary>
-        /// The first read loads from disk and later reads reuse that object, so a file saved
-        /// afterwards is not picked up here.
+        /// The first read loads from disk and later reads reuse that object, which SaveSettings
+        /// replaces.
         /// </summary>
         static public CADSettings Settings
         {
@@ -92,6 +92,7 @@ namespace SolvaRia.SharedCode
         {
             string jsonString = JsonConvert.SerializeObject(settings);
             File.WriteAllText(GetSettingFilePath(), jsonString);
+            mSettings = settings;
         }
 
         static public CADSettings LoadSettings()

@@ -23,8 +23,8 @@ namespace SolvaRia.SharedCode
         static string mCadLogFolder = null;
 
         /// <summary>
-        /// This is the root for every other path here. Only the path is built, and the folder is
-        /// never created.
+        /// This is the root for every other path here but CostFolder. Only the path is built, and
+        /// the folder is never created.
         /// </summary>
         static public string Local
         {
@@ -65,13 +65,17 @@ namespace SolvaRia.SharedCode
             }
         }
 
+        /// <summary>
+        /// The folder where the plug-in's SRCostCalculatorBatch writes the .cost files
+        /// (SyleViaPaths.SRPaths.CostFolder), so the estimate reads them here.
+        /// </summary>
         static public string CostFolder
         {
             get
             {
                 if (mEstimateFolder == null)
                 {
-                    mEstimateFolder = Path.Combine(Local, "Estimate");
+                    mEstimateFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SyleVia", "Estimate");
                 }
                 return mEstimateFolder;
             }

@@ -1,20 +1,6 @@
-using MoldExportUI.Adapter;
-using MoldExportUI.Model;
-using MoldExportUI.View;
-using SolvaRia.Adapter;
-using SolvaRia.Core;
-using SolvaRia.Core.Command;
-using SolvaRia.DranoVik;
-using SolvaRia.DranoVik.Mac3D;
 using SolvaRia.SharedCode;
-using SolvaRia.UI;
-using SolvaRia.UI.MacModel;
-using SolvaRia.UI.Plan;
-using SolvaRia.UI.TPPowerMill;
-using SolvaRia.UI.TPPowerShape;
 using System;
 using System.Collections.Generic;
-using static SolvaRia.UI.Plan.MachiningPlanStateManager;
 
 namespace MoldExportUI.ViewModel
 {

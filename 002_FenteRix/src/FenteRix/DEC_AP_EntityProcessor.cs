@@ -182,6 +182,21 @@ public class DEC_AP_EntityProcessor
         // leaves the result null, and the caller skips that entity without changing it.
         string entityType = entity.GetRXClass().Name.ToUpper();
 
+        IAPBaseCEntity convertedEntity = CreateConverter(entityType);
+
+        // Initialize runs only when a converter was created, so it always receives an entity of
+        // the matching class.
+        if(convertedEntity != null)
+            convertedEntity.Initialize(entity);
+
+        return convertedEntity;
+    }
+
+    /// <summary>
+    /// Maps an upper-cased AT_ class name to its converter; any other name yields null.
+    /// </summary>
+    internal static IAPBaseCEntity CreateConverter(string entityType)
+    {
         IAPBaseCEntity convertedEntity = null;
 
         switch (entityType)
@@ -229,11 +244,6 @@ public class DEC_AP_EntityProcessor
                 convertedEntity = new DEC_AP_SQ2RD();
                 break;
         }
-
-        // Initialize runs only when a converter was created, so it always receives an entity of
-        // the matching class.
-        if(convertedEntity != null)
-            convertedEntity.Initialize(entity);
 
         return convertedEntity;
     }

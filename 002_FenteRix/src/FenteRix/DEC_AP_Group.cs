@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
-using SolidReviveCADPlugin;
 using SyleVia.IFCManager;
 
 namespace FenteRix
@@ -32,31 +31,6 @@ namespace FenteRix
         public bool IsFullyConverted
         {
             get { return mIsFullyConverted; }
-        }
-
-        /// <summary>
-        /// Maps an upper-cased AT_ class name to its converter; any other name yields null.
-        /// </summary>
-        static private IAPBaseCEntity CreateAPObject(string apType)
-        {
-            switch (apType)
-            {
-                case DEC_AP_CONST.AT_CYLINDER: return new DEC_AP_Cylinder();
-                case DEC_AP_CONST.AT_TORUS: return new DEC_AP_Torus();
-                case DEC_AP_CONST.AT_CONE: return new DEC_AP_Cone();
-                case DEC_AP_CONST.AT_BOX: return new DEC_AP_Box();
-                case DEC_AP_CONST.AT_SPHERE: return new DEC_AP_Sphere();
-                case DEC_AP_CONST.AT_DOME: return new DEC_AP_Dome();
-                case DEC_AP_CONST.AT_BOLT: return new PVCBolt();
-                case DEC_AP_CONST.AT_DUCT: return new DEC_AP_Duct();
-                case DEC_AP_CONST.AT_EXTRUDE: return new DEC_AP_Extrude();
-                case DEC_AP_CONST.AT_REPAD: return new DEC_AP_Repad();
-                case DEC_AP_CONST.AT_REVOLVE: return new DEC_AP_Revolve();
-                case DEC_AP_CONST.AT_MITEREDCYLINDER: return new DEC_AP_MiteredCylinder();
-                case DEC_AP_CONST.AT_RTORUS: return new DEC_AP_RTorus();
-                case DEC_AP_CONST.AT_SQ2RD: return new DEC_AP_SQ2RD();
-            }
-            return null;
         }
 
         private static bool IsBlockReference(string className)
@@ -94,7 +68,7 @@ namespace FenteRix
                         if (apGroup.mLayer == null)
                             apGroup.mLayer = ent.Layer;
 
-                        IAPBaseCEntity apObject = CreateAPObject(className);
+                        IAPBaseCEntity apObject = DEC_AP_EntityProcessor.CreateConverter(className);
                         if (apObject != null && apObject.Initialize(ent) == DEC_AP_CONST.PV_SUCCESS)
                             apGroup.mAPObjects.Add(apObject);
                         else
@@ -279,7 +253,7 @@ namespace FenteRix
                         if (entType.Length > 0)
                             compType = entType;
                     }
-                    else if (CreateAPObject(className) != null)
+                    else if (DEC_AP_EntityProcessor.CreateConverter(className) != null)
                     {
                         count++;
                     }

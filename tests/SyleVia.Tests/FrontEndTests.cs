@@ -14,7 +14,8 @@ namespace SyleVia.Tests
     /// <summary>
     /// The desktop front end's jobs through its logic classes, in this process's %APPDATA%
     /// (InProcess.AppData): the CAD path ACAD2024 is the console stand-in, and the plug-ins are
-    /// found beside SolvaRia.SharedCode.dll, where the test's build puts them.
+    /// found beside SolvaRia.SharedCode.dll, where the front end's build puts them (this test takes them
+    /// through its reference to the front end).
     /// </summary>
     public class FrontEndTests
     {

@@ -71,12 +71,19 @@ namespace SyleVia.Tests
             var l200 = new[] { "PIPESEGMENT:PIPE AT_Q1", "PIPEFITTING:TEE AT_Q2", "PIPEFITTING:CONCENTRIC REDUCER AT_Q3", "FASTENER:BUTTWELD AT_Q4" };
             Assert.Equal(l100, Elements(Path.Combine(folder, "L-100.IFC")));
             Assert.Equal(l200, Elements(Path.Combine(folder, "L-200.IFC")));
-            Assert.Equal(new[] { "PIPESEGMENT:MiscEquipment" }, Elements(Path.Combine(folder, "pal_ifc_Equipments.IFC")));
+            Assert.Equal(new[] { "PIPESEGMENT:V-101" }, Elements(Path.Combine(folder, "pal_ifc_Equipments.IFC")));
             string model = Path.Combine(folder, "pal_ifc.IFC");
-            Assert.Equal(new[] { "PIPESEGMENT:MiscEquipment" }.Concat(l100).Concat(l200).OrderBy(e => e), Elements(model).OrderBy(e => e));
+            Assert.Equal(new[] { "PIPESEGMENT:V-101" }.Concat(l100).Concat(l200).OrderBy(e => e), Elements(model).OrderBy(e => e));
             // The cylinders take the colour of their group (ByLayer: white here).
             Assert.Contains("=IFCCOLOURRGB($,1.,1.,1.);", File.ReadAllText(model));
             Assert.DoesNotContain("=IFCCOLOURRGB($,0.,0.,0.);", File.ReadAllText(model));
+
+            // The tank placed at the origin
+            InProcess.Open("pal_origin.json", InProcess.ConvertedPalette.Value.Replace("[1000,\"LOCPT\"],[1010,[5000.0,0.0,0.0]]", "[1000,\"LOCPT\"],[1010,[0.0,0.0,0.0]]"));
+            IFCExporter.ExportDWGtoIFC();
+            IFCExporter.ExportEquiptoIFC();
+            Assert.Equal(new[] { "PIPESEGMENT:V-101" }, Elements(Path.Combine(folder, "pal_origin_Equipments.IFC")));
+            Assert.Contains("PIPESEGMENT:V-101", Elements(Path.Combine(folder, "pal_origin.IFC")));
         }
 
         [Fact]

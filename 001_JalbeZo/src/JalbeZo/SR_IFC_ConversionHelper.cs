@@ -63,6 +63,8 @@ namespace JalbeZo
 
                 // ---------------- Dictionaries ----------------
                 CopyDictAsProps(comp, g.P3DProps, "P3D");
+                // The export library names a non-piping element from its "Tag" property.
+                if (comp.Properties.TryGetValue("P3D.Tag", out SR_Property tag)) comp.Properties["Tag"] = tag;
                 // Dictionary properties overwrite any earlier property with the same full name,
                 // since the indexer replaces entries.
                 CopyDictAsProps(comp, g.P3DLineProps, "Line");
@@ -163,8 +165,8 @@ namespace JalbeZo
         {
             var ins = g.InsertionPnt;
             // An insertion point exactly at the origin is treated as unset, so a part really
-            // placed at the origin falls back to APOrigin.
-            if (!ins.IsEqualTo(Point3d.Origin)) return ins;
+            // placed at the origin falls back to APOrigin; equipment has none (no AT_COMP).
+            if (!ins.IsEqualTo(Point3d.Origin) || g.CompType == "Equipment") return ins;
             return g.APOrigin;
         }
 

@@ -160,10 +160,9 @@ public class DEC_AP_Cylinder : IAPBaseCEntity
                 oIdCollection.Add(oSol.ObjectId);
                 reg.Dispose();
 
-                //Let garbage collect dispose circle, path
-                c.UpgradeOpen();
+                // Both are still open for write from their append, so no UpgradeOpen is needed.
                 c.Erase();
-                path.Erase(); //no upgradeOpen is necessary
+                path.Erase();
             }
 
             oTrans.Commit();

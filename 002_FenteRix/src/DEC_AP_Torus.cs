@@ -213,8 +213,8 @@ public class DEC_AP_Torus : IAPBaseCEntity
                     // Cleanup circle entity
                     rg.Dispose();
                     // The circle was only needed to build the region, so it is erased once the
-                    // solid exists and only the solid id is returned.
-                    circle.UpgradeOpen();
+                    // solid exists and only the solid id is returned. It is still open for write
+                    // from its append.
                     circle.Erase();
                 }
 

@@ -130,6 +130,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             s_objects[o.m_id.Value] = o;
             m_handles[handle] = o;
             Undo(() => { o.m_erased = true; if (owner != null) owner.Detach(o); });
+            o.m_write = false;
+            Transaction.OpenForWrite(o);
             o.OnAdded();
             return o.m_id;
         }
@@ -177,18 +179,32 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return t;
         }
         public Transaction StartOpenCloseTransaction() { return StartTransaction(); }
-        public DBObject GetObject(ObjectId id, OpenMode mode) { return Transaction.Open(id, false); }
+        public DBObject GetObject(ObjectId id, OpenMode mode) { return Transaction.Open(id, false, mode); }
     }
 
-    /// <summary>Abort, or Dispose without Commit, undoes the objects added and the erasures made in it.</summary>
+    /// <summary>
+    /// Abort, or Dispose without Commit, undoes the objects added and the erasures made in it. Objects
+    /// opened for write (or added) in it are open for write until it ends.
+    /// </summary>
     public class Transaction : IDisposable
     {
         private Database m_db;
         private bool m_done;
         internal List<Action> m_undo = new List<Action>();
+        private List<DBObject> m_written = new List<DBObject>();
         internal Transaction(Database db) { m_db = db; }
 
-        internal static DBObject Open(ObjectId id, bool openErased)
+        internal static void OpenForWrite(DBObject o)
+        {
+            List<Transaction> open = o.m_db.m_transactions;
+            if (!o.m_write && open.Count > 0)
+            {
+                o.m_write = true;
+                open[open.Count - 1].m_written.Add(o);
+            }
+        }
+
+        internal static DBObject Open(ObjectId id, bool openErased, OpenMode mode)
         {
             DBObject o = id.Obj;
             if (o == null)
@@ -199,12 +215,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 throw new Exception("eWasErased");
             }
+            if (mode == OpenMode.ForWrite)
+            {
+                OpenForWrite(o);
+            }
             return o;
         }
 
-        public DBObject GetObject(ObjectId id, OpenMode mode) { return Open(id, false); }
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return Open(id, openErased); }
-        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) { return Open(id, openErased); }
+        public DBObject GetObject(ObjectId id, OpenMode mode) { return Open(id, false, mode); }
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased) { return Open(id, openErased, mode); }
+        public DBObject GetObject(ObjectId id, OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) { return Open(id, openErased, mode); }
 
         public void AddNewlyCreatedDBObject(DBObject obj, bool add)
         {
@@ -221,6 +241,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 return;
             }
             m_done = true;
+            m_written.ForEach(o => o.m_write = false);
             int i = m_db.m_transactions.IndexOf(this);
             if (i >= 0)
             {

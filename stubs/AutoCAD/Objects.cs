@@ -54,6 +54,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal Handle m_handle;
         internal ObjectId m_owner;
         internal bool m_erased;
+        internal bool m_write = true;
         internal ObjectId m_extDict;
         internal List<ObjectId> m_reactors = new List<ObjectId>();
         internal List<KeyValuePair<string, List<TypedValue>>> m_xdata = new List<KeyValuePair<string, List<TypedValue>>>();
@@ -120,8 +121,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
 
-        public void UpgradeOpen() { }
-        public void DowngradeOpen() { }
+        /// <summary>An object already open for write can't be upgraded (eWasOpenForWrite).</summary>
+        public void UpgradeOpen()
+        {
+            if (m_write)
+            {
+                throw new Exception("eWasOpenForWrite");
+            }
+            Transaction.OpenForWrite(this);
+        }
+        public void DowngradeOpen() { m_write = false; }
         public void Erase() { Erase(true); }
         public void Erase(bool erasing)
         {
@@ -297,6 +306,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId this[string key] { get { return GetAt(key); } }
         public ObjectId Remove(string key)
         {
+            if (!m_write)
+            {
+                throw new Exception("eNotOpenForWrite");
+            }
             ObjectId id = GetAt(key);
             m_map.Remove(key);
             m_db.Undo(() => m_map[key] = id);

@@ -259,11 +259,16 @@ namespace SolidReviveUI
                 }
 
                 txtOutput.AppendText(oOutput + "\n");
+            }
+            catch (Exception ex)
+            {
+                txtOutput.AppendText($@"Error: {ex.Message}" + "\n");
+            }
 
-
-                // Completion work (CSV save or completion message, hiding the bar) runs only when
-                // the last step is reached; an exception thrown for the last file skips it,
-                // because the catch is below.
+            try
+            {
+                // Completion work (CSV save or completion message, hiding the bar) runs when the
+                // last step is reached, also when the last file threw.
                 if (_currentStep >= _totalSteps)
                 {
                     if (_mode == 2)
@@ -300,9 +305,8 @@ namespace SolidReviveUI
                 {
                     var oFilePath = fbd.SelectedPath;
                     // The target is a sibling of the chosen folder: "C:\Jobs\Plant" becomes
-                    // "C:\Jobs\Plant_Upgrade". For a drive root, GetDirectoryName returns null and
-                    // Combine throws.
-                    var oDirectoryPath = Path.GetDirectoryName(oFilePath);
+                    // "C:\Jobs\Plant_Upgrade". A drive root has no parent, so "D:\" gets "D:\_Upgrade".
+                    var oDirectoryPath = Path.GetDirectoryName(oFilePath) ?? oFilePath;
                     var fileName = Path.GetFileName(oFilePath) + "_Upgrade";
                     var oTargetFolder = Path.Combine(oDirectoryPath, fileName);
 
@@ -382,8 +386,7 @@ namespace SolidReviveUI
             prgOperation.Value = _currentStep;
 
             // Clear the output textbox
-            txtOutput.SelectAll();
-            txtOutput.Cut();
+            txtOutput.Document.Blocks.Clear();
         }
 
         private void ProcessFilesInFolder(string srcFolder, string trgFolder, string cadKey, string dataType)
@@ -425,6 +428,10 @@ namespace SolidReviveUI
 
             foreach (var subFolder in subFolders)
             {
+                // A drive root's target lies inside it and is no source subfolder.
+                if (subFolder == trgFolder)
+                    continue;
+
                 // Create corresponding subfolder in the target folder
                 var subfolderName = Path.GetFileName(subFolder);
                 var newTargetSubFolder = Path.Combine(trgFolder, subfolderName);
@@ -487,12 +494,14 @@ namespace SolidReviveUI
             prgOperation.Value = _currentStep;
 
             // Clear the output textbox
-            txtOutput.SelectAll();
-            txtOutput.Cut();
+            txtOutput.Document.Blocks.Clear();
         }
 
         private void btnConvert_Click(object sender, RoutedEventArgs e)
         {
+            // A click during a batch (AllowUIToUpdate lets it in) is ignored.
+            if (_mode != 0)
+                return;
             _mode = 1;
             var includeSubFolder = CADSettingsManager.Settings.IncludeSubFolder;
             PrepareDrawingstoProcess(includeSubFolder);
@@ -514,6 +523,8 @@ namespace SolidReviveUI
         /// </summary>
         private void btnCost_Click(object sender, RoutedEventArgs e)
         {
+            if (_mode != 0)
+                return;
             _mode = 2;
             _costAgg = new CostManagerAggregator();
 
@@ -633,6 +644,8 @@ namespace SolidReviveUI
 
         private void Estimate_Click(object sender, RoutedEventArgs e)
         {
+            if (_mode != 0)
+                return;
             //Application clears folder everytime
             WindowsSupport.DeleteAllFiles(SolidRevivePath.CostFolder);
 

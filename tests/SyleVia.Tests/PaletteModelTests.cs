@@ -110,6 +110,9 @@ namespace SyleVia.Tests
             Assert.Contains("Add(\"Part(Type=Valve,Spec=CS150,Name=Valve,ND=4\"", Ops(valve));
             Assert.Equal(new object[] { "Valve", "CS150", "4\"", "L-100", "GATE VALVE AT_P5" }, Row(db, valve, "PartFamilyLongDesc", "Spec", "Size", "LineNumber", "Description"));
             Assert.Equal("L-100", Lines(db, valve));
+            // Relating a part that is already on a line group replaces that link.
+            Plant3DProjObj.CreateLineRelation(valve.Id, picked);
+            Assert.Equal("L-100", Lines(db, valve));
             Assert.DoesNotContain("SR_P5", Groups(db).Keys);
             Assert.DoesNotContain(db.m_modelSpace.Entities, e => e.Handle.ToString() == solid);
         }

@@ -70,6 +70,9 @@ namespace FenteRix
             }
             catch (Exception ex)
             {
+                ed.WriteMessage("\nError: Exception while converting equipment.\n");
+                ed.WriteMessage(ex.Message);
+                return ObjectId.Null;
             }
 
             // Now add nozzles
@@ -91,8 +94,6 @@ namespace FenteRix
                     SR_CompGroup srNozzGrp = SR_CompGroup.GetSRGrp(connStrArray[i].Replace("AT_", "SR_"), db, trans);
                     if (srNozzGrp != null)
                     {
-                        // If the conversion above failed, equipmentType is still null, and
-                        // EquipmentAddNozzle only writes a message and returns.
                         EquipmentAddNozzle(srNozzGrp, oEqpID, equipmentType);
                     }
                     trans.Commit();
@@ -227,10 +228,13 @@ namespace FenteRix
                     // with it when it is updated.
                     eqpType.Nozzles.Add(newNozzleInfo);
                     eqpHelper.UpdateEquipmentEntity(oEqpID, eqpType, null, 1);
+                    // The nozzle is part of the equipment entity, so its id is the equipment's.
+                    oNozzleId = oEqpID;
                 }
             }
             catch (Exception ex)
             {
+                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nError: Exception while adding nozzle.\n" + ex.Message);
             }
             return oNozzleId;
         }

@@ -854,19 +854,19 @@ namespace FenteRix
                         poa.Add(connectionName, connectionPropColl, join);
                     }
 
-                    // The id is read after poa.Add, because the object only gets a database id
-                    // once it has been added.
-                    retId = part.ObjectId;
                     transaction.AddNewlyCreatedDBObject(part, true);
                     part.ColorIndex = CurrentDGroup.ColorIndex;
                     part.Layer = DEC_CADHelper.CreatePVLayer(CurrentDGroup.Layer, Plant3DObjects.DB, "P3D_");
                     transaction.Commit();
+                    // The id is read only once the part is committed, so a failed add returns
+                    // Null rather than the id of a rolled-back object.
+                    retId = part.ObjectId;
                 }
             }
             catch (SystemException ex)
             {
-                // On an exception the transaction is disposed without commit, but retId may
-                // already hold the id read before the failure.
+                // On an exception the transaction is disposed without commit and Null is
+                // returned.
                 Plant3DObjects.ED.WriteMessage("Error: Exception while appending objects.\n");
                 Plant3DObjects.ED.WriteMessage(ex.Message);
             }

@@ -59,14 +59,13 @@ namespace FenteRix
 					rowLgID = newRow.RowId;
 				}
 
-				// Find the count of existing linegroup associations with part.
-				// Remove of count is > 1.
+				// Find the existing linegroup associations of the part; they are removed below.
 				int rowPartID = dlm.FindAcPpRowId(partId);
 				PnPRow rPart = db.GetRow(rowPartID);
 				LinkedList<int> pKeys = dlm.GetRelatedRowIds("P3dLineGroupPartRelationship", "Part", rowPartID, "LineGroup");
 
-				//Unrelate the link if more than 1 association is present
-				if(pKeys.Count > 1)
+				//Unrelate every existing link, so the part ends up in this line group only
+				if(pKeys.Count > 0)
 				{
 					foreach(int rid in pKeys)
 					{
@@ -81,8 +80,10 @@ namespace FenteRix
 				}
 
             }
-			catch(System.Exception)
+			catch(System.Exception ex)
 			{
+				Plant3DObjects.ED.WriteMessage("\nError: Exception while relating the part to its line group.\n");
+				Plant3DObjects.ED.WriteMessage(ex.Message);
 			}
         }
     }

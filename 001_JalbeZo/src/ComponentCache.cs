@@ -4,8 +4,9 @@ using FenteRix;
 using System.Collections.Generic;
 
 /// <summary>
-/// Two-level lookup: a one-entry memo of the last object asked about, backed by a dictionary keyed
-/// on the COM ObjectID. Entries are never evicted, so a stale group stays until the process ends.
+/// Two-level store: a one-entry memo of the last object asked about, backed by a dictionary keyed
+/// on the COM ObjectID. Every query reads the group afresh and replaces both, since the group's data
+/// can change and a closed drawing's pointer values can be reused by another drawing's objects.
 /// </summary>
 public class ComponentCache
 {
@@ -17,18 +18,13 @@ public class ComponentCache
     {
         SR_CompGroup comp;
 
-        if (mCompCache != null)
-        {
-            if (mCompCache.TryGetValue(obj.ObjectID, out comp))
-                return comp;
-        }
-        else
+        if (mCompCache == null)
             mCompCache = new Dictionary<long, SR_CompGroup>();
 
         // The COM ObjectID is the native pointer value, so it can be wrapped straight into a
         // managed ObjectId.
         comp = SR_CompGroup.GetSRGrp(new ObjectId((System.IntPtr)obj.ObjectID));
-        mCompCache.Add(obj.ObjectID, comp);
+        mCompCache[obj.ObjectID] = comp;
         return comp;
 
     }
@@ -39,19 +35,9 @@ public class ComponentCache
 
         if (obj != null)
         {
-            // Repeated property queries for the same entity skip the dictionary entirely;
-            // mObjectID starts at 0, so an object whose ID is 0 would hit the empty memo and yield
-            // null.
-            if (mObjectID == obj.ObjectID)
-            {
-                comp = mCurrComp;
-            }
-            else
-            {
-                comp = AddtoCache(obj);
-                mCurrComp = comp;
-                mObjectID = obj.ObjectID;
-            }
+            comp = AddtoCache(obj);
+            mCurrComp = comp;
+            mObjectID = obj.ObjectID;
         }
 
 

@@ -90,6 +90,17 @@ namespace SyleVia.Tests
             Assert.Equal("CS150", value);
             Named("LineNumber").Single().GetCurrentValueData(solid, ref value);
             Assert.Equal("L-100", value);
+
+            // An edit of the group's data shows at the next query of the same entity.
+            Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                ((Entity)tr.GetObject(new ObjectId((IntPtr)Entity("A1").ObjectID), OpenMode.ForWrite)).XData = new ResultBuffer
+                    { new TypedValue(1001, "AT_COMP"), new TypedValue(1002, "{"), new TypedValue(1000, "SPC"), new TypedValue(1000, "CS300"), new TypedValue(1002, "}") };
+                tr.Commit();
+            }
+            spec.GetCurrentValueData(solid, ref value);
+            Assert.Equal("CS300", value);
         }
 
         [Fact]

@@ -172,7 +172,7 @@ namespace JalbeZo
                                     // it like the numeric fields.
                                     pp.EndPoint = ParsePoint3d(val);
                                     break;
-                                case 9: // EndTypeNew (override) 
+                                case 6: // EndTypeNew (override) 
                                     pp.EndTypeNew = val;
                                     break;
                                 case 1: // EndType

@@ -14,11 +14,11 @@ namespace JalbeZo
     public class P3DButton : System.Windows.Controls.Button
     {
         /// <summary>
-        /// True when the host process file name does not start with "AC", compared
-        /// case-insensitively through ToUpper.
+        /// True when the host process file name (without its folder) does not start with "AC",
+        /// compared case-insensitively through ToUpper.
         /// </summary>
         internal static readonly bool IsDesigning =
-            !Process.GetCurrentProcess().MainModule.FileName.ToUpper().StartsWith("AC");
+            !System.IO.Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName).ToUpper().StartsWith("AC");
 
         protected override void OnClick()
         {

@@ -16,6 +16,9 @@ namespace JalbeZo
     {
         // Maintains state
         static bool mPaletteLoaded;
+        // Set once the properties are added, so a load retried after a later failure does not add
+        // them a second time.
+        static bool mPropsAdded;
 
         /// <summary>
         /// Initialize only subscribes. The real loading waits for the first DocumentActivated,
@@ -75,8 +78,8 @@ namespace JalbeZo
             Autodesk.AutoCAD.ApplicationServices.DocumentCollectionEventArgs e)
         {
             // The static flag makes registration run once per session. It is set only after every
-            // step succeeds, so a failure leaves it false and the next activation runs the whole
-            // sequence again.
+            // step succeeds, so a failure leaves it false and the next activation runs the sequence
+            // again, except for properties already added.
             if (mPaletteLoaded == false)
             {
                 try
@@ -96,10 +99,14 @@ namespace JalbeZo
 
 
                         // One CustomProp is added for each schema property.
-                        foreach (PropSchema newProp in PropMapManager.GlobInstance.GetAllProps())
+                        if (!mPropsAdded)
                         {
-                            CustomProp garmentProp = new CustomProp (newProp);
-                            PPM.AddProperty(garmentProp);
+                            foreach (PropSchema newProp in PropMapManager.GlobInstance.GetAllProps())
+                            {
+                                CustomProp garmentProp = new CustomProp (newProp);
+                                PPM.AddProperty(garmentProp);
+                            }
+                            mPropsAdded = true;
                         }
 
                         //make sure we load the Property Palette AFTER the AsdkOPMNetExt assembly is loaded

@@ -101,21 +101,25 @@ namespace JalbeZo
             if ( !CheckAvailUnits(requiredUnits) ) return;
             // Step 1: Create PCF file
             CreatePCF(sLineNumber);
-
-            // Step 2: Write Header
-            WriteHeader(sLineNumber, "CS150");
-
-            // Step 3: Write Components
-            foreach (SR_CompGroup item in lineComps)
+            try
             {
-                // WriteComponent and its helpers read the component from this field, so it must be
-                // set before each call.
-                mCurrComp = item;
-                WriteComponent();
-            }
+                // Step 2: Write Header
+                WriteHeader(sLineNumber, "CS150");
 
-            // Step 4: Close PCF
-            ClosePCF();
+                // Step 3: Write Components
+                foreach (SR_CompGroup item in lineComps)
+                {
+                    // WriteComponent and its helpers read the component from this field, so it must
+                    // be set before each call.
+                    mCurrComp = item;
+                    WriteComponent();
+                }
+            }
+            finally
+            {
+                // Step 4: Close PCF, also when writing throws, so the file is not left locked
+                ClosePCF();
+            }
             // Step 5: Usage for PCF file conversion
             // Each component in a line is considered as a unit, and each unit requires 2 usage credits.
             try
@@ -572,8 +576,8 @@ namespace JalbeZo
         }
 
         /// <summary>
-        /// Closing flushes the buffered lines. Any exception thrown before this point leaves the
-        /// writer open and the file incomplete.
+        /// Closing flushes the buffered lines. ExportLine closes the writer also when writing
+        /// throws, which leaves the file incomplete.
         /// </summary>
         private static void ClosePCF()
         {

@@ -99,9 +99,8 @@ namespace JalbeZo
                 }
                 if (allProps.TryGetValue("NominalDia", out value))
                 {
-                    // This is an unboxing cast, so the stored value has to be a double. A boxed
-                    // int or a string throws instead of being converted.
-                    nominalDia = (double)value;
+                    // Converted, so a value stored as an int, a double or a number string is taken.
+                    nominalDia = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 Plan3DPreference.SetData(linenumber, spec, nominalDia, "IN");
             }

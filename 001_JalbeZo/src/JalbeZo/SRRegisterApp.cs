@@ -14,7 +14,8 @@ namespace JalbeZo
         public static void RegisterApp()
         {
             string RootKey = HostApplicationServices.Current.UserRegistryProductRootKey;
-            MIC.RegistryKey mAppsKey = MIC.Registry.CurrentUser.OpenSubKey(RootKey).OpenSubKey("Applications", true);
+            using MIC.RegistryKey rootKey = MIC.Registry.CurrentUser.OpenSubKey(RootKey);
+            using MIC.RegistryKey mAppsKey = rootKey.OpenSubKey("Applications", true);
 
             bool bFound = false;
             foreach (string subKeyName in mAppsKey.GetSubKeyNames())
@@ -48,7 +49,7 @@ namespace JalbeZo
             // 1 marks the loader as a .NET assembly.
             acadApp.SetValue("MANAGED", 1, RegistryValueKind.DWord);
 
-
+            acadApp.Close();
             mAppsKey.Close();
         }
 
@@ -57,9 +58,10 @@ namespace JalbeZo
             string RootKey = HostApplicationServices.Current.UserRegistryProductRootKey;
             string strAppName = SRRegisterApp.APP_NAME;
 
-            MIC.RegistryKey mAppsKey = MIC.Registry.CurrentUser.OpenSubKey(RootKey).OpenSubKey("Applications", true);
-            // Removes the entry together with all of its values.
-            mAppsKey.DeleteSubKeyTree(strAppName);
+            using MIC.RegistryKey rootKey = MIC.Registry.CurrentUser.OpenSubKey(RootKey);
+            using MIC.RegistryKey mAppsKey = rootKey.OpenSubKey("Applications", true);
+            // Removes the entry together with all of its values; a missing entry is no error.
+            mAppsKey.DeleteSubKeyTree(strAppName, false);
             mAppsKey.Close();
         }
 

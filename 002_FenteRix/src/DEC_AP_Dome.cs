@@ -85,11 +85,16 @@ public class DEC_AP_Dome : IAPBaseCEntity
                 Region reg = Region.CreateFromCurves(oRegColl)[0] as Region;
                 // A full turn of 2π gives a closed solid of revolution around the height axis.
                 oSol.Revolve(reg, pt3, Vector3d.XAxis, 2 * Math.PI);
+                // The profile lines and the region are not in the database and are no longer
+                // needed.
+                reg.Dispose();
+                foreach (DBObject crv in oRegColl)
+                    crv.Dispose();
                 oSol.ColorIndex = this.mColorIndex;
                 oSol.Layer = DEC_CADHelper.CreatePVLayer(this.mLayerName, db, "SR_");
 
                 //note: normal of circle is z default.
-                Point3d pt4 = PVGeometry.CalculateOtherPoint(this.mCenterPoint, this.mHeight, this.mNormal);
+                Point3d pt4 = PVGeometry.CalculateOtherPoint(this.mCenterPoint, h, this.mNormal);
                 // Maps the local X axis segment onto center-to-top, orienting the dome along its
                 // normal.
                 Matrix3d mTrans = PVGeometry.CalculateTransformationMatrix(pt3, pt1, this.mCenterPoint, pt4);

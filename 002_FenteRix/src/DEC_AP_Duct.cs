@@ -189,6 +189,12 @@ internal class DEC_AP_Duct : IAPBaseCEntity
                 Region profile = Region.CreateFromCurves(lines)[0] as Region;
 
                 soll.ExtrudeAlongPath(profile, (Curve)line, 0.0);
+                // The path, the profile lines and the region are not in the database and are no
+                // longer needed.
+                profile.Dispose();
+                line.Dispose();
+                foreach (DBObject crv in lines)
+                    crv.Dispose();
 
                 // The order matters. The solid is first extruded along +Z from the origin and then
                 // turned about that same Z axis, so the profile spins around the duct centreline.

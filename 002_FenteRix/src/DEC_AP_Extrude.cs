@@ -46,7 +46,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
             {
                 case 49:
                     // Code 49 is a vertex count followed by that many points, and they are read as
-                    // a closed 3D polyline.
+                    // a polyline curve, which GetEnityFromCurvObj draws as a closed 3D polyline.
                     int nPts = (int)dxf[++currPtr].Value;
                     Point3dCollection pl = new Point3dCollection();
                     for (int i = 0; i < nPts; ++i)
@@ -54,7 +54,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                         p = (Point3d)dxf[++currPtr].Value;
                         pl.Add(p);
                     }
-                    retVal = new Polyline3d(Poly3dType.SimplePoly, pl, true);
+                    retVal = new PolylineCurve3d(pl);
                     break;
                 case 51:
                     Point3d c = (Point3d)dxf[++currPtr].Value;
@@ -187,8 +187,8 @@ public class DEC_AP_Extrude : IAPBaseCEntity
     }
 
     /// <summary>
-    /// Collects distinct vertices from lines and from 5 sample points per arc, then fits an order-6
-    /// spline at 0.01 tolerance. Curves that are neither are ignored.
+    /// Collects distinct vertices from lines and 3D polylines and from 5 sample points per arc or
+    /// ellipse, then fits an order-6 spline at 0.01 tolerance.
     /// </summary>
     Curve GetPathAsSpline(IList<Object> pathCol)
     {
@@ -209,11 +209,19 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                     verticesHashSet.Add(line.EndPoint);
                 }
             }
-            else if (curve is Arc)
+            else if (curveObj is PolylineCurve3d)
             {
-                var arc = (Arc)curve;
-                var arcSamples = arc.GetGeCurve().GetSamplePoints(5);
-                // The last arc sample is skipped and the arc end point is added instead. Being a
+                // A 3D polyline adds its vertices, as lines do.
+                var polyline = (PolylineCurve3d)curveObj;
+                for (int k = 0; k < polyline.NumberOfControlPoints; k++)
+                {
+                    verticesHashSet.Add(polyline.ControlPointAt(k));
+                }
+            }
+            else if (curve != null)
+            {
+                var arcSamples = curve.GetGeCurve().GetSamplePoints(5);
+                // The last sample is skipped and the curve end point is added instead. Being a
                 // HashSet, it is not duplicated if it is already there.
                 for (int k = 0; k < arcSamples.Length - 1; k++)
                 {
@@ -222,7 +230,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                         verticesHashSet.Add(arcSamples[k].Point);
                     }
                 }
-                verticesHashSet.Add(arc.EndPoint);
+                verticesHashSet.Add(curve.EndPoint);
             }
         }
 
@@ -351,8 +359,10 @@ public class DEC_AP_Extrude : IAPBaseCEntity
             bool tryResult = TryJoinIntoSpline(curves, out valueSpline);
 
             // The fitted spline from GetPathAsSpline is used for solid extrusion, and valueSpline
-            // for surface sweeps.
+            // for surface sweeps; a failed join leaves valueSpline disposed or null, so the sweeps
+            // then take the fitted spline too.
             var curvePath = GetPathAsSpline(mPathCol);
+            Curve sweepPath = tryResult ? valueSpline : curvePath;
 
             DBObjectCollection dbCol = new DBObjectCollection();
             int nProfLoops = mCurveCol.Count;
@@ -413,12 +423,12 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                     sb.Align = SweepOptionsAlignOption.TryAlignCurveDriverToSolid;
                     // Only this last Align assignment takes effect.
                     sb.Align = SweepOptionsAlignOption.AlignSweepEntityToPath;
-                    // The sweep base point is the start of the joined path, so the profile is
+                    // The sweep base point is the start of the sweep path, so the profile is
                     // placed at the path start.
-                    sb.BasePoint = valueSpline.StartPoint;
+                    sb.BasePoint = sweepPath.StartPoint;
                     sb.Bank = false;// makes the swept path level
                     SweptSurface sws = new SweptSurface();
-                    sws.CreateSweptSurface((Entity)dbCol[0], valueSpline, sb.ToSweepOptions());
+                    sws.CreateSweptSurface((Entity)dbCol[0], sweepPath, sb.ToSweepOptions());
                     sws.ColorIndex = this.mColorIndex;
 
                     //create layer & Associate its layer

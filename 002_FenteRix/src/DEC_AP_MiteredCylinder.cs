@@ -172,12 +172,11 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
 
             Point3dCollection pointArr = GetVertexList(tesNum);
 
-            // The mesh N size is tesNum + 1, which is one less than the ring length GetVertexList
-            // returns.
+            // The mesh N size is tesNum + 2, the ring length GetVertexList returns.
             PolygonMesh pgm = new PolygonMesh(
                 PolyMeshType.SimpleMesh,
                 2,  //two flat faces
-                tesNum + 1, // starting point at end
+                tesNum + 2, // starting point at end
                 pointArr,
                 false, // Not Closed in the M direction
                 true // Closed in the N direction

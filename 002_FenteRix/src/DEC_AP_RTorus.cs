@@ -266,7 +266,13 @@ public class DEC_AP_RTorus : IAPBaseCEntity
                     // Call the Revolve method on the 2D rectangle using the parameters 
                     // extracted from the file
                     sol3d.Revolve(reg, Point3d.Origin, Vector3d.ZAxis, mSweepAngle);
+                    reg.Dispose();
                 }
+                // The edges are not in the database and are no longer needed.
+                linePt1Pt2.Dispose();
+                linePt2Pt3.Dispose();
+                linePt3Pt4.Dispose();
+                linePt4Pt1.Dispose();
 
 
 

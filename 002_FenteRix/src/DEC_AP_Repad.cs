@@ -231,6 +231,15 @@ public class DEC_AP_Repad : IAPBaseCEntity
             // Uniting into an empty solid moves the result into the one entity that gets aligned,
             // coloured and returned.
             solid.BooleanOperation(BooleanOperationType.BoolUnite, cyl1);
+            // The helper solids, the ellipse and its region are not in the database and are no
+            // longer needed.
+            oSolid2.Dispose();
+            cyl1.Dispose();
+            cyl2.Dispose();
+            cyl3.Dispose();
+            oSolid.Dispose();
+            regTorus.Dispose();
+            cirTorus.Dispose();
 
             // Maps local X, Y and Z to axial×normal, axial and normal at the centre; it needs
             // axial and normal to be non-zero and not parallel, or the frame is degenerate.

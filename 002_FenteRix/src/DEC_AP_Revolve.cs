@@ -161,6 +161,8 @@ public class DEC_AP_Revolve : IAPBaseCEntity
                     // points are equal there is no axis.
                     oSolid.CreateRevolvedSolid(region0, mStartPt, mEndPt - mStartPt, mSweep,
                         0, revBuilder.ToRevolveOptions());
+                    // The region is not in the database and is no longer needed.
+                    region0.Dispose();
 
                     oSolid.ColorIndex = mColorIndex;
 
@@ -179,6 +181,8 @@ public class DEC_AP_Revolve : IAPBaseCEntity
             {
                 GLogger.LogError("PVCRevolve function failed with Error: {0}", e.ToString());
             }
+            // The profile is not in the database and is no longer needed.
+            prof.Dispose();
 
             tr.Commit();
         }

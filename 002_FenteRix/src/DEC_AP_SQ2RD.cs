@@ -93,6 +93,12 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
                             tempPt = (Point3d)item.Value;
                             mRefVec = tempPt.GetAsVector();
                             break;
+                        case 41:
+                            mHeight = Convert.ToDouble(item.Value);
+                            break;
+                        case 42:
+                            mWidth = Convert.ToDouble(item.Value);
+                            break;
                         case 8:
                             mLayerName = (String)item.Value;
                             break;
@@ -284,6 +290,8 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
             catch (Exception ex)
             {
                 Logger.GLogger.LogError("PVCSQ2RD.Draw failed:", ex.HResult, ex.Message);
+                // The solid never reached the database, so it is released here.
+                solid.Dispose();
             }
         }
         return ObjIdCol;

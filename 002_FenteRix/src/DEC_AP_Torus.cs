@@ -19,7 +19,7 @@ public class DEC_AP_Torus : IAPBaseCEntity
     private double mTubeEndRadius;
 
     /// <summary>
-    /// The end point is never computed here, so it stays at the origin and is exported as such.
+    /// The end point is the start point turned about the normal by the sweep angle.
     /// </summary>
     private Point3d mStartPnt;
     private Point3d mEndPnt;
@@ -152,9 +152,10 @@ public class DEC_AP_Torus : IAPBaseCEntity
                 }
             }
 
-            // This runs only after the loop, because it needs the centre, radius, axis, normal and
-            // start angle, and the group codes can come in any order.
+            // These run only after the loop, because they need the centre, radius, axis, normal,
+            // start and sweep angles, and the group codes can come in any order.
             CalculateStartPt();
+            mEndPnt = PVGeometry.RotatePointAroundLine(mStartPnt, this.mCenterPoint, this.mNormal, this.mSweepAngle);
         }
         catch (Exception e)
         {

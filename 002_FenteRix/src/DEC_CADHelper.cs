@@ -683,6 +683,8 @@ public static class DEC_CADHelper
                 }
 
             }
+            // The entity was built only to read its points and is not in the database.
+            item?.Dispose();
         }
         return new Polyline3d(Poly3dType.SimplePoly, pts, false);
     }

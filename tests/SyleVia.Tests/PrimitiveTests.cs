@@ -11,7 +11,8 @@ namespace SyleVia.Tests
 {
     /// <summary>
     /// PrimitiveDrawing.json: one loose entity of each of the 14 AutoPLANT primitive classes, each on
-    /// a layer named after its class. SR_AutoPLANT draws each from its DXF data on SR_&lt;layer&gt;.
+    /// a layer named after its class, and a few second cases on layers of their own. SR_AutoPLANT
+    /// draws each from its DXF data on SR_&lt;layer&gt;.
     /// </summary>
     public class PrimitiveTests
     {
@@ -43,6 +44,13 @@ namespace SyleVia.Tests
                 new[] { new double[] { 200, 0, 0, 200, 7000, 0 }, new double[] { 0, 200, 0, 0, 7200, 0 } }),
             ("SQ2RD", new[] { "CreateBox(120, 100, 300)" },
                 new[] { new double[] { 0, 0, -150, 0, 8000, 0 }, new double[] { 0, 0, 150, 0, 8000, 300 }, new double[] { 60, 0, 0, 60, 8000, 150 } }),
+            // Second cases: a dome of height 0 is a hemisphere along its normal; geometry type 0 reads
+            // width and height too; a polygon profile swept along an elliptical arc.
+            ("DOME0", new[] { "Line((0,0,0),(100,0,0))" },
+                new[] { new double[] { 0, 0, 0, 0, 9000, 0 }, new double[] { 100, 0, 0, 0, 9000, 100 } }),
+            ("SQ2RD0", new[] { "CreateBox(120, 100, 300)" }, null),
+            ("EXTRUDED2", new[] { "CreateFromCurves(POLYLINE((390,10000,-10),(410,10000,-10),(410,10000,10),(390,10000,10),closed))",
+                "SPLINE((400,10000,0),(369.552,10076.537,0),(282.843,10141.421,0),(153.073,10184.776,0),(0,10200,0)), 0)" }, null),
         };
 
         /// <summary>Rounds every number in the text to 3 places.</summary>

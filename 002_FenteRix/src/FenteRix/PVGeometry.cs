@@ -43,6 +43,10 @@ namespace FenteRix
 			// here. Example: source along X and target along Y give axis Z and θ = π/2.
 			double angle = Math.Atan2(rotationAxis.Length, dotProduct);  // Atan2 handles sign correctly
 			rotationAxis = rotationAxis.GetNormal();  // Normalize the rotation axis
+			// The rotation below turns about the world origin, so T also takes back how far it moves
+			// p1: T = p3 - p1 + (p1 - R·p1) = p3 - R·p1, which puts p1 onto p3. For p1 at the origin
+			// T stays p3 - p1.
+			T = T.Add(sourceStart - RotatePointAroundLine(sourceStart, Point3d.Origin, rotationAxis, angle));
 
 			// 5. Compute the rotation matrix using Rodrigues' formula (does not involve p1)
 			double cosTheta = Math.Cos(angle);

@@ -42,10 +42,13 @@ public static class CADGroupHelper
                 blockRefId = ms.AppendEntity(blockRef);
                 tr.AddNewlyCreatedDBObject(blockRef, true);
 
-                // Register the application and attach the properties as XData
-                DEC_CADHelper.AddRegAppTableRecord("PSProps", db);
-                ResultBuffer rBufDec = props.XData;
-                blockRef.XData = rBufDec;
+                // Register each application the properties use and attach them as XData
+                foreach (string appName in props.GetUniqueAppNames())
+                    DEC_CADHelper.AddRegAppTableRecord(appName, db);
+                using (ResultBuffer rBufDec = props.XData)
+                {
+                    blockRef.XData = rBufDec;
+                }
 
                 // Attach the custom data
                 AttachDataAsAttribute(blockRef,Point3d.Origin, props, tr);

@@ -405,7 +405,7 @@ public static class DEC_CADHelper
     {
         using (Transaction tr = db.TransactionManager.StartTransaction())
         {
-            DBDictionary grDict = tr.GetObject(db.GroupDictionaryId, OpenMode.ForRead) as DBDictionary;
+            DBDictionary grDict = tr.GetObject(db.GroupDictionaryId, OpenMode.ForWrite) as DBDictionary;
             if (grDict.Contains(groupName))
             {
                 ObjectId tempId = grDict.GetAt(groupName);

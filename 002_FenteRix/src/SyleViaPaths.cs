@@ -25,12 +25,10 @@ public class SyleViaPaths
     }
 
     /// <summary>
-    /// Needs an active document: MdiActiveDocument.Name is read even though dwgName is not used in
-    /// the path.
+    /// The folder does not depend on the drawing, so no active document is needed.
     /// </summary>
     private static string GetLocalPath(string subFold)
     {
-        string dwgName = Path.GetFileNameWithoutExtension(Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Name);
         string appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         string syleViaFolder = Path.Combine(appDataFolder, "SyleVia");
         string logFolder = Path.Combine(syleViaFolder, subFold);

@@ -17,14 +17,14 @@ public static class XDataReader
                 // IndexOf finds the first equal TypedValue, so a repeated application name
                 // restarts at its first occurrence.
                 var startIndex = Array.IndexOf(data, item) + 1;
-                // The scan runs past this application's group into later ones, and a later
-                // matching application group overwrites the value found earlier.
-                for (int i = startIndex; i < data.Length; i++)
+                // The scan stops at the next application's group, so a property missing here is
+                // not read from another application.
+                for (int i = startIndex; i < data.Length && data[i].TypeCode != 1001; i++)
                 {
                     if (data[i].TypeCode == 1000 && (string)data[i].Value == propName)
                     {
-                        // A propName that is the last entry makes data[i + 1] go out of range.
-                        if (data[i + 1].TypeCode != 1002)
+                        // A propName that is the last entry has no value after it.
+                        if (i + 1 < data.Length && data[i + 1].TypeCode != 1002)
                         {
                             val = data[i + 1].Value;
                             break;

@@ -117,6 +117,13 @@ namespace SyleVia.Tests
                 "  DESCRIPTION  WELD NECK FLANGE AT_P3",
                 "  UCI  SR_P3",
             }, blocks[2]);
+
+            // A port without an end condition takes none from the next port.
+            const string PortB = "[1001,\"AT_PORT_B\"],[1002,\"{\"],[1000,\"LOC\"],[1010,[1152.4,252.4";
+            InProcess.Open("pal_pcf_ec.json", InProcess.ConvertedPalette.Value.Replace("[1002,\"{\"],[1000,\"EC\"],[1000,\"BW\"],[1002,\"}\"]," + PortB, PortB));
+            PCFExporter.GetLineList();
+            WritePcf("L-100");
+            Assert.Equal("  END-POINT  1152.4000  152.4000  0.0000  4.0000", Blocks(Pcf("L-100"))[2][1]);
         }
 
         [Fact]
@@ -192,9 +199,12 @@ namespace SyleVia.Tests
             const string Eqp = @"[1000,""LOCPT""],[1010,[1,2,3]]";
             InProcess.Open("grouping.json", $@"{{ ""entities"": [ {Block("A1", "AT_COMP", Comp("L-1"))}, {Block("A2", "AT_COMP", Comp("l-1"))},
   {Block("A3", "AT_COMP", Comp("L-2"))}, {Block("A4", "AT_COMP", Comp(null))}, {Block("A5", "AT_EQP", Eqp)},
-  {Block("A6", "AT_EQP", Eqp + @",[1001,""AT_PORT_NAMES""],[1000,""AT_PORTS""],[1000,""N1""]")} ],
+  {Block("A6", "AT_EQP", Eqp + @",[1001,""AT_PORT_NAMES""],[1000,""AT_PORTS""],[1000,""N1""]")},
+  {Block("A7", "AT_COMP", Comp(null) + @",[1001,""AT_PROJCOMP""],[1000,""SERVICE""],[1000,""P""],[1001,""AT_EXTDATA""],[1000,""LINENUMBER""],[1000,""L-3""]")},
+  {{ ""handle"": ""A8"", ""class"": ""AcDbBlockReference"", ""block"": ""PVDummy"" }} ],
   ""groups"": [ {{ ""name"": ""SR_1"", ""members"": [""A1""] }}, {{ ""name"": ""SR_2"", ""members"": [""A2""] }}, {{ ""name"": ""PV_3"", ""members"": [""A3""] }},
-    {{ ""name"": ""SR_4"", ""members"": [""A4""] }}, {{ ""name"": ""SR_5"", ""members"": [""A5""] }}, {{ ""name"": ""SR_6"", ""members"": [""A6""] }} ] }}");
+    {{ ""name"": ""SR_4"", ""members"": [""A4""] }}, {{ ""name"": ""SR_5"", ""members"": [""A5""] }}, {{ ""name"": ""SR_6"", ""members"": [""A6""] }},
+    {{ ""name"": ""SR_7"", ""members"": [""A7""] }}, {{ ""name"": ""SR_8"", ""members"": [""A8""] }} ] }}");
 
             // The IFC tab matches line numbers case-insensitively, the PCF tab case-sensitively.
             Assert.Equal(new[] { "L-1", "L-2" }, IFCExporter.GetLineList().OrderBy(l => l));

@@ -77,10 +77,13 @@ namespace SyleVia.Tests
         [Fact]
         public void Select_GivesTheMappedLineAndAutoPlantPropertiesOfThePickedGroup()
         {
-            Document doc = Open("select.json", null);
-            CommandLine.Input = new Queue<string>(new[] { Member(doc.Database, "SR_P5"), Member(doc.Database, "SR_E1"), "FFFF" }).Dequeue;
+            // An SR_ group holding a block reference without xdata
+            Document doc = Open("select.json", InProcess.ConvertedPalette.Value.Replace("\"entities\": [\n", "\"entities\": [{\"handle\":\"FFF0\",\"class\":\"AcDbBlockReference\"},\n")
+                .Replace("\"groups\": [\n", "\"groups\": [{\"name\":\"SR_X\",\"members\":[\"FFF0\"]},\n"));
+            CommandLine.Input = new Queue<string>(new[] { Member(doc.Database, "SR_P5"), Member(doc.Database, "SR_E1"), "FFF0", "FFFF" }).Dequeue;
 
             SR_CompGroup valve = Select(doc), tank = Select(doc);
+            Assert.Null(Select(doc));
 
             Assert.Equal(new Dictionary<string, object> { ["LineNumber"] = "L-100", ["Service"] = "PROCESS", ["Spec"] = "CS150", ["NominalDia"] = 4.0, ["Description"] = "GATE VALVE AT_P5" }, valve.P3DProps);
             Assert.Equal(new Dictionary<string, object> { ["Tag"] = "L-100", ["Service"] = "PROCESS" }, valve.P3DLineProps);

@@ -55,7 +55,7 @@ namespace FenteRix
 				string logMessage = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{logLevel}] {string.Format(format, args)}";
 				System.IO.File.AppendAllText(logFilePath, logMessage + Environment.NewLine);
 			}
-			catch (Autodesk.AutoCAD.Runtime.Exception ex)
+			catch (Exception ex)
 			{
 				// Handle logging failure by writing to the console
 				Console.WriteLine($"Failed to log: {ex.Message}");

@@ -261,9 +261,10 @@ namespace FenteRix
                         else
                         {
                             var cmpType = GetCompType(ent);
-                            // GetCompType never returns null, so this check always passes and a
-                            // block with no known xdata still yields an object with an empty type.
-                            if (cmpType != null)
+                            // GetCompType never returns null, so a block with xdata of no known
+                            // application still yields an object with an empty type; a block
+                            // without xdata is skipped.
+                            if (cmpType != null && ent.XData != null)
                             {
                                 // Each block reference replaces the previous result, so only the
                                 // last block in the group is kept.
@@ -297,7 +298,7 @@ namespace FenteRix
                     else
                     {
                         var cmpType = GetCompType(ent);
-                        if (cmpType != null)
+                        if (cmpType != null && ent.XData != null)
                         {
                             pvObject = new SR_CompGroup();
                             pvObject.Init(eleGrp.Name, cmpType, ent.XData.AsArray(), layer, colorIndex);
@@ -343,9 +344,9 @@ namespace FenteRix
                 // then "SPC", then "CS150", asking for "SPC" returns "CS150".
                 if ((int)tv.TypeCode == (int)DxfCode.ExtendedDataRegAppName && tv.Value.ToString() == appName)
                 {
-                    // The scan does not stop at the next application marker, so a name missing
-                    // under this application can match under a later one.
-                    for (int idx = (Array.IndexOf(data, tv) + 1); idx < data.Length; idx++)
+                    // The scan stops at the next application marker, so a name missing under
+                    // this application is not matched under a later one.
+                    for (int idx = (Array.IndexOf(data, tv) + 1); idx < data.Length && (int)data[idx].TypeCode != (int)DxfCode.ExtendedDataRegAppName; idx++)
                     {
                         TypedValue dataItem = data[idx];
                         if ((int)dataItem.TypeCode == (int)DxfCode.ExtendedDataAsciiString && (idx + 1) < data.Length)

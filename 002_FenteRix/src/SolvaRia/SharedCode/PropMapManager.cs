@@ -71,11 +71,12 @@ namespace SolvaRia.SharedCode
 
                                     foreach (var mapping in appMappings)
                                     {
-                                        // An entry without Source or Target throws here. The catch
-                                        // below then keeps only the arrays that finished loading.
-                                        var source = mapping["Source"].ToString();
-                                        var target = mapping["Target"].ToString();
-                                        appMappingList.Add(new Mapping { Source = source, Target = target });
+                                        // An entry without Source or Target is skipped, so the
+                                        // rest of its array and the later arrays still load.
+                                        var source = mapping["Source"]?.ToString();
+                                        var target = mapping["Target"]?.ToString();
+                                        if (source != null && target != null)
+                                            appMappingList.Add(new Mapping { Source = source, Target = target });
                                     }
 
                                     // Add the list to the mappings dictionary for this app

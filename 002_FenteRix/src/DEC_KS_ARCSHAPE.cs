@@ -2,6 +2,7 @@ using FenteRix;
 using SyleVia;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Autodesk.AutoCAD.DatabaseServices;
@@ -82,19 +83,19 @@ public class DEC_KS_ARCSHAPE : IPSBaseCEntity
         Match midlineToMatch = Regex.Match(data, patternMidlineTo);
 
         // Extract numbers using regular expressions
-        string patternInsertX = @"InsertX\s*=\s*([-+]?\d*\.\d+|\d+)";
+        string patternInsertX = @"InsertX\s*=\s*([-+]?(?:\d*\.\d+|\d+))";
         Match insertXMatch = Regex.Match(data, patternInsertX);
 
-        string patternInsertY = @"InsertY\s*=\s*([-+]?\d*\.\d+|\d+)";
+        string patternInsertY = @"InsertY\s*=\s*([-+]?(?:\d*\.\d+|\d+))";
         Match insertYMatch = Regex.Match(data, patternInsertY);
 
         // A missing key leaves its match group empty, so double.Parse throws here and Initialize
         // reports failure by returning 0.
-        mSahpeLen = double.Parse(shapelenMatch.Groups[1].Value);
+        mSahpeLen = double.Parse(shapelenMatch.Groups[1].Value, CultureInfo.InvariantCulture);
         mMidLineFrom = PSReaderHelper.ExtractPoint3d(midlineFromMatch.Groups[1].Value);
         mMidLineTo = PSReaderHelper.ExtractPoint3d(midlineToMatch.Groups[1].Value);
-        mInsertX = double.Parse(insertXMatch.Groups[1].Value);
-        mInsertY = double.Parse(insertYMatch.Groups[1].Value);
+        mInsertX = double.Parse(insertXMatch.Groups[1].Value, CultureInfo.InvariantCulture);
+        mInsertY = double.Parse(insertYMatch.Groups[1].Value, CultureInfo.InvariantCulture);
     }
     /// <summary>
     /// The implementation of the interface method for initializing the data using PS*Reader package
@@ -181,6 +182,7 @@ public class DEC_KS_ARCSHAPE : IPSBaseCEntity
                     tr.AddNewlyCreatedDBObject(ext, true);
                     ids.Add(ext.ObjectId);
                 }
+                path.Dispose();
 
                 tr.Commit();
 
@@ -188,8 +190,9 @@ public class DEC_KS_ARCSHAPE : IPSBaseCEntity
         }
         catch (Exception ex)
         {
-            // A failure is only logged, and the ids added before the failure are still returned
-            // even though the transaction was never committed.
+            // The transaction was never committed, so the solids added before the failure are
+            // discarded and none of their ids is returned.
+            ids = new ObjectIdCollection();
             Logger.GLogger.LogError("DEC_KS_ARCSHAPE.DrawMe function failed with Error: {0}", new object[] { ex.ToString() });
         }
 

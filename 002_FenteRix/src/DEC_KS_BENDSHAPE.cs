@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -75,17 +76,17 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
         Match midlineToMatch = Regex.Match(data, patternMidlineTo);
 
         // Extract numbers using regular expressions
-        string patternInsertX = @"InsertX\s*=\s*([-+]?\d*\.\d+|\d+)";
+        string patternInsertX = @"InsertX\s*=\s*([-+]?(?:\d*\.\d+|\d+))";
         Match insertXMatch = Regex.Match(data, patternInsertX);
 
-        string patternInsertY = @"InsertY\s*=\s*([-+]?\d*\.\d+|\d+)";
+        string patternInsertY = @"InsertY\s*=\s*([-+]?(?:\d*\.\d+|\d+))";
         Match insertYMatch = Regex.Match(data, patternInsertY);
 
-        mSahpeLen = double.Parse(shapelenMatch.Groups[1].Value);
+        mSahpeLen = double.Parse(shapelenMatch.Groups[1].Value, CultureInfo.InvariantCulture);
         mMidLineFrom = PSReaderHelper.ExtractPoint3d(midlineFromMatch.Groups[1].Value);
         mMidLineTo = PSReaderHelper.ExtractPoint3d(midlineToMatch.Groups[1].Value);
-        mInsertX = double.Parse(insertXMatch.Groups[1].Value);
-        mInsertY = double.Parse(insertYMatch.Groups[1].Value);
+        mInsertX = double.Parse(insertXMatch.Groups[1].Value, CultureInfo.InvariantCulture);
+        mInsertY = double.Parse(insertYMatch.Groups[1].Value, CultureInfo.InvariantCulture);
     }
     /// <summary>
     /// Positions and centers are collected independently, so the two collections line up only when
@@ -104,9 +105,9 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
         {
             if (match.Success)
             {
-                double pX = double.Parse(match.Groups[1].Value);
-                double pY = double.Parse(match.Groups[2].Value);
-                double pZ = double.Parse(match.Groups[3].Value);
+                double pX = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
+                double pY = double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+                double pZ = double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
                 pointCollection.Add(new Point3d(pX, pY, pZ));
             }
         }
@@ -116,9 +117,9 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
         {
             if (match.Success)
             {
-                double cX = double.Parse(match.Groups[1].Value);
-                double cY = double.Parse(match.Groups[2].Value);
-                double cZ = double.Parse(match.Groups[3].Value);
+                double cX = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
+                double cY = double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+                double cZ = double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
                 centerCollection.Add(new Point3d(cX, cY, cZ));
             }
         }
@@ -349,9 +350,9 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
         {
             if (match.Success)
             {
-                double x = double.Parse(match.Groups[1].Value);
-                double y = double.Parse(match.Groups[2].Value);
-                double z = double.Parse(match.Groups[3].Value);
+                double x = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
+                double y = double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+                double z = double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
                 vertices.Add(new Point3d(x, y, z));
             }
         }
@@ -373,13 +374,13 @@ public class DEC_KS_BENDSHAPE : IPSBaseCEntity
         {
             if (match.Success)
             {
-                double fromX = double.Parse(match.Groups[1].Value);
-                double fromY = double.Parse(match.Groups[2].Value);
-                double fromZ = double.Parse(match.Groups[3].Value);
+                double fromX = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
+                double fromY = double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+                double fromZ = double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
 
-                double centerX = double.Parse(match.Groups[4].Value);
-                double centerY = double.Parse(match.Groups[5].Value);
-                double centerZ = double.Parse(match.Groups[6].Value);
+                double centerX = double.Parse(match.Groups[4].Value, CultureInfo.InvariantCulture);
+                double centerY = double.Parse(match.Groups[5].Value, CultureInfo.InvariantCulture);
+                double centerZ = double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture);
 
                 Point3d vertexPos = new Point3d(fromX, fromY, fromZ);
                 Point3d centerPos = new Point3d(centerX, centerY, centerZ);

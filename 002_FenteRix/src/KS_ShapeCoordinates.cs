@@ -2,6 +2,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -69,7 +70,7 @@ public class KS_ShapeCoordinates
             double X = radius * Math.Cos(angle);
             double Y = radius * Math.Sin(angle);
 
-            angle += 2 * Math.PI / 6;
+            angle += 2 * Math.PI / sides;
 
             // create a new point
             ACADPolygon p = new ACADPolygon();
@@ -122,9 +123,9 @@ public class KS_ShapeCoordinates
 
                 // Multiple consecutive spaces case seems okay'ish. 
 
-                double X = double.Parse(parts[parts.Length - 5]);
-                double Y = double.Parse(parts[parts.Length - 3]);
-                double bulge = double.Parse(parts[parts.Length - 1]);
+                double X = double.Parse(parts[parts.Length - 5], CultureInfo.InvariantCulture);
+                double Y = double.Parse(parts[parts.Length - 3], CultureInfo.InvariantCulture);
+                double bulge = double.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture);
                 ACADPolygon p = new ACADPolygon()
                 {
                     Point = new Point2d(X, Y),
@@ -168,9 +169,9 @@ public class KS_ShapeCoordinates
 
                 // Multiple consecutive spaces case seems okay'ish. 
 
-                double X = double.Parse(parts[parts.Length - 5]);
-                double Y = double.Parse(parts[parts.Length - 3]);
-                double bulge = double.Parse(parts[parts.Length - 1]);
+                double X = double.Parse(parts[parts.Length - 5], CultureInfo.InvariantCulture);
+                double Y = double.Parse(parts[parts.Length - 3], CultureInfo.InvariantCulture);
+                double bulge = double.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture);
 
                 // parts[1] starts with Nr=
                 // parts[2] is the number
@@ -211,9 +212,9 @@ public class KS_ShapeCoordinates
         // Parse the data
         foreach (System.Text.RegularExpressions.Match match in regex.Matches(data))
         {
-            double X = double.Parse(match.Groups[2].Value);
-            double Y = double.Parse(match.Groups[3].Value);
-            double bulge = double.Parse(match.Groups[4].Value);
+            double X = double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+            double Y = double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
+            double bulge = double.Parse(match.Groups[4].Value, CultureInfo.InvariantCulture);
             ACADPolygon p = new ACADPolygon()
             {
                 Point = new Point2d(X, Y),

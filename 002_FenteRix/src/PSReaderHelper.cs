@@ -1,8 +1,10 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 public static class PSReaderHelper
 {
@@ -15,9 +17,9 @@ public static class PSReaderHelper
         string[] coordinates = pointString.Split(',');
         if (coordinates.Length == 3)
         {
-            double x = double.Parse(coordinates[0]);
-            double y = double.Parse(coordinates[1]);
-            double z = double.Parse(coordinates[2]);
+            double x = double.Parse(coordinates[0], CultureInfo.InvariantCulture);
+            double y = double.Parse(coordinates[1], CultureInfo.InvariantCulture);
+            double z = double.Parse(coordinates[2], CultureInfo.InvariantCulture);
             return new Autodesk.AutoCAD.Geometry.Point3d(x, y, z);
         }
         else
@@ -30,7 +32,8 @@ public static class PSReaderHelper
     {
         var cutPlanes = new List<DEC_CutPlane>();
 
-        var lines = data.Split('\n');
+        // A label printed alone on its line takes the values on the line below it.
+        var lines = Regex.Replace(data, @"(Point on CutPlane|NormalVector of Cutplane)[ \t]*\r?\n", "$1 ").Split('\n');
         DEC_CutPlane currentPlane = null;
         foreach (var line in lines)
         {
@@ -49,21 +52,22 @@ public static class PSReaderHelper
             else if (line.Contains("Point on CutPlane"))
             {
                 // Example: Point on CutPlane= 21000.000 0.000 0.000
-                string[] parts = line.Split(new char[] { ' ', '=', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-                // INFO: assume the extra space is dealt with. 
-                double X = double.Parse(parts[parts.Length - 4]);
-                double Y = double.Parse(parts[parts.Length - 3]);
-                double Z = double.Parse(parts[parts.Length - 2]);
+                // or: Point on CutPlane X= 164.0000 Y= 4000.0000 Z= 5798.5000 Flag=0
+                string[] parts = line.Split(new char[] { ' ', '\t', '=', '\r', 'X', 'Y', 'Z' }, StringSplitOptions.RemoveEmptyEntries);
+                // The three words of the label come first.
+                double X = double.Parse(parts[3], CultureInfo.InvariantCulture);
+                double Y = double.Parse(parts[4], CultureInfo.InvariantCulture);
+                double Z = double.Parse(parts[5], CultureInfo.InvariantCulture);
                 currentPlane.Point = new Autodesk.AutoCAD.Geometry.Point3d(X, Y, Z);
             }
             else if (line.Contains("NormalVector of Cutplane"))
            {
-                var chars = new char[] { ' ', '=', '\r' };
+                var chars = new char[] { ' ', '\t', '=', '\r', 'X', 'Y', 'Z' };
                 string[] parts = line.Split(chars, StringSplitOptions.RemoveEmptyEntries);
-                // INFO: assume the extra space is dealt with. 
-                double X = double.Parse(parts[parts.Length - 3]);
-                double Y = double.Parse(parts[parts.Length - 2]);
-                double Z = double.Parse(parts[parts.Length - 1]);
+                // The three words of the label come first.
+                double X = double.Parse(parts[3], CultureInfo.InvariantCulture);
+                double Y = double.Parse(parts[4], CultureInfo.InvariantCulture);
+                double Z = double.Parse(parts[5], CultureInfo.InvariantCulture);
                 currentPlane.Normal = new Autodesk.AutoCAD.Geometry.Vector3d(X, Y, Z);
             }
             else

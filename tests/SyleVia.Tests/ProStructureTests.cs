@@ -12,7 +12,8 @@ namespace SyleVia.Tests
     /// <summary>
     /// ProStructureDrawing.json: one each of KS_SHAPE (1A1), KS_BOLT (1A2), KS_PLATE (1A3, on a
     /// tilted coordinate system printed to four places), KS_ARCSHAPE (1A4), KS_BENDSHAPE (1A5,
-    /// tilted), a KS_PLATE whose listing is missing (1A6) and a line (1A7). The cost rule counts 12.
+    /// tilted; both with a whole-number insert offset), a KS_PLATE whose listing is missing (1A6)
+    /// and a line (1A7). The cost rule counts 12.
     /// </summary>
     public class ProStructureTests
     {
@@ -75,9 +76,29 @@ namespace SyleVia.Tests
                 Assert.All(dummy["attributes"], a => Assert.Equal(dummy["position"].ToString(), a["position"].ToString()));
             }
             Assert.Equal(5 + 5 + 2, dwg["entities"].Count()); // a solid and a PVDummy each, 1A6, the line
+            string profiles = string.Join(";", Of(dwg, "AcDb3dSolid").Select(s => s["ops"].ToString()));
+            Assert.Contains("LWPOLYLINE((-37.5,-200,0),(37.5,-200,0),(37.5,0,0),(-37.5,0,0),closed)", profiles); // 1A4 moved by InsertY -100
+            Assert.Contains("LWPOLYLINE((-37.5,-100,0),(62.5,-100,0),(62.5,0,0),(-37.5,0,0),closed)", profiles); // 1A5 moved by 12.5, -50
             Assert.Equal(12, Paid.Value.Debited);
             Assert.Equal(12, (int)Paid.Value.Usage.Single()["NoOfUnits"]);
             Assert.Equal("SolidConvert", (string)Paid.Value.Usage.Single()["OpName"]);
+        }
+
+        /// <summary>The listing is dot-decimal: run under a comma-decimal culture, every solid is made as under the invariant one.</summary>
+        [Fact]
+        public void SR_ProStructure_ReadsTheListingAlikeUnderACommaDecimalCulture()
+        {
+            string[] expected = Of(Paid.Value.Dwg, "AcDb3dSolid").Select(s => s["ops"].ToString()).ToArray();
+            string old = Environment.GetEnvironmentVariable("LC_ALL");
+            Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+            try
+            {
+                Assert.Equal(expected, Of(Convert(12, "SR_ProStructure").Dwg, "AcDb3dSolid").Select(s => s["ops"].ToString()));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LC_ALL", old);
+            }
         }
 
         [Fact]

@@ -445,128 +445,137 @@ namespace FenteRix
         /// </summary>
         private static async void InternalPSConversion(Document doc, bool payAsUgo = true)
         {
-            int ugo = 0;
-            if (payAsUgo)
+            // No caller can catch what escapes this async void method, so a failure is logged
+            // here, as in ConvertDocument.
+            try
             {
-                // The cost counts structural entities only. The double result is truncated to
-                // whole units.
-                ugo = (int)(CostCalculator(false, true).PSCost);
-                int units = SR_UsageReader.GetUnitAvailableAsync().GetAwaiter().GetResult();
-                if (units < ugo)
+                int ugo = 0;
+                if (payAsUgo)
                 {
-                    Logger.GLogger.LogInformation($"Not enough units available to run the PS job. Required: {ugo}, Available: {units}");
+                    // The cost counts structural entities only. The double result is truncated to
+                    // whole units.
+                    ugo = (int)(CostCalculator(false, true).PSCost);
+                    int units = SR_UsageReader.GetUnitAvailableAsync().GetAwaiter().GetResult();
+                    if (units < ugo)
+                    {
+                        Logger.GLogger.LogInformation($"Not enough units available to run the PS job. Required: {ugo}, Available: {units}");
+                        return;
+                    }
+                }
+                string logPath = GetCADLogPath();
+                Logger.GLogger.LogInformation("Log Path: {0}", logPath);
+                Logger.GLogger.LogInformation("Processing Document {0}", doc.Name);
+
+                // One new group code is shared by every structural entity converted in this run.
+                string strLayerGroupCode = CADGroupHelper.GetNewGroupCode();
+                DEC_CADHelper.UnlockAllLayers(doc.Database);
+                Logger.GLogger.LogInformation("Layers Unlocked");
+
+                ListAllKSEntities();
+                Logger.GLogger.LogInformation("All entities are printed to acad window.");
+
+                String logFileName = PSReaderHelper.FindLatestLogFile(doc.Name, logPath);
+                // Without a log file nothing is converted. Units were checked but are not deducted.
+                if (logFileName == null || logFileName.Length == 0)
+                {
+                    Logger.GLogger.LogError("Log file not found to read the ACAD command prompt");
                     return;
                 }
-            }
-            string logPath = GetCADLogPath();
-            Logger.GLogger.LogInformation("Log Path: {0}", logPath);
-            Logger.GLogger.LogInformation("Processing Document {0}", doc.Name);
+                Dictionary<string, ShapeData> lstData = LoadKSData.ReadFileAndExtractData(logFileName);
+                Logger.GLogger.LogInformation("ACAD Log file loaded.");
 
-            // One new group code is shared by every structural entity converted in this run.
-            string strLayerGroupCode = CADGroupHelper.GetNewGroupCode();
-            DEC_CADHelper.UnlockAllLayers(doc.Database);
-            Logger.GLogger.LogInformation("Layers Unlocked");
+                Database db = doc.Database;
 
-            ListAllKSEntities();
-            Logger.GLogger.LogInformation("All entities are printed to acad window.");
-
-            String logFileName = PSReaderHelper.FindLatestLogFile(doc.Name, logPath);
-            // Without a log file nothing is converted. Units were checked but are not deducted.
-            if (logFileName == null || logFileName.Length == 0)
-            {
-                Logger.GLogger.LogError("Log file not found to read the ACAD command prompt");
-                return;
-            }
-            Dictionary<string, ShapeData> lstData = LoadKSData.ReadFileAndExtractData(logFileName);
-            Logger.GLogger.LogInformation("ACAD Log file loaded.");
-
-            Database db = doc.Database;
-
-            //Make sure dummy block is present
-            DEC_CADHelper.CreateDummyBlock(db);
+                //Make sure dummy block is present
+                DEC_CADHelper.CreateDummyBlock(db);
 
 
 
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                DEC_CADHelper.AddRegAppTableRecord("PSProps", db);
-
-                BlockTable blockTable = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
-                DBDictionary groupDict = (DBDictionary)tr.GetObject(db.GroupDictionaryId, OpenMode.ForWrite);
-                BlockTableRecord modelSpace = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
-
-                List<Entity> lstEntObjs = new List<Entity>();
-                foreach (ObjectId entId in modelSpace)
+                using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
+                    DEC_CADHelper.AddRegAppTableRecord("PSProps", db);
 
-                    Entity ent;
-                    ent = tr.GetObject(entId, OpenMode.ForRead) as Entity;
-                    string entType = ent.GetRXClass().Name.ToUpper();
-                    if (entType.StartsWith("KS_"))
+                    BlockTable blockTable = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
+                    DBDictionary groupDict = (DBDictionary)tr.GetObject(db.GroupDictionaryId, OpenMode.ForWrite);
+                    BlockTableRecord modelSpace = (BlockTableRecord)tr.GetObject(blockTable[BlockTableRecord.ModelSpace], OpenMode.ForRead);
+
+                    List<Entity> lstEntObjs = new List<Entity>();
+                    foreach (ObjectId entId in modelSpace)
                     {
-                        string strHandle;
-                        strHandle = ent.Handle.ToString();
-                        Logger.GLogger.LogInformation("Processing Entity {0} of type {1}", strHandle, entType);
-                        ShapeData shape;
-                        // Log keys are matched by upper-case handle. An entity missing from the
-                        // log is skipped and kept.
-                        if (ent != null && lstData.TryGetValue(strHandle.ToUpper(), out shape))
+
+                        Entity ent;
+                        ent = tr.GetObject(entId, OpenMode.ForRead) as Entity;
+                        string entType = ent.GetRXClass().Name.ToUpper();
+                        if (entType.StartsWith("KS_"))
                         {
-
-                            DEC_PS_Group dec_ps = null;
-
-                            dec_ps = new DEC_PS_Group();
-                            if (dec_ps.Initialize(ent, shape, strLayerGroupCode))
+                            string strHandle;
+                            strHandle = ent.Handle.ToString();
+                            Logger.GLogger.LogInformation("Processing Entity {0} of type {1}", strHandle, entType);
+                            ShapeData shape;
+                            // Log keys are matched by upper-case handle. An entity missing from the
+                            // log is skipped and kept.
+                            if (ent != null && lstData.TryGetValue(strHandle.ToUpper(), out shape))
                             {
-                                if (dec_ps.ACADDraw(db, tr))
+
+                                DEC_PS_Group dec_ps = null;
+
+                                dec_ps = new DEC_PS_Group();
+                                if (dec_ps.Initialize(ent, shape, strLayerGroupCode))
                                 {
-                                    lstEntObjs.Add(ent); //If conversion successfull then only mark entity for delete
+                                    if (dec_ps.ACADDraw(db, tr))
+                                    {
+                                        lstEntObjs.Add(ent); //If conversion successfull then only mark entity for delete
+                                    }
                                 }
                             }
                         }
                     }
-                }
 
-                // Only successfully drawn entities are erased, and only after enumeration, so
-                // model space is not changed while it is being iterated.
-                foreach (Entity ent in lstEntObjs)
-                {
-                    ent.UpgradeOpen();
-                    ent.Erase();
-                }
-                Logger.GLogger.LogInformation("PS element successfully converted are deleted");
-                // Usage is deducted before Commit. A failure from the usage service aborts the
-                // transaction, so the erasures and new objects are discarded.
-                try
-                {
-                    if (payAsUgo)
+                    // Only successfully drawn entities are erased, and only after enumeration, so
+                    // model space is not changed while it is being iterated.
+                    foreach (Entity ent in lstEntObjs)
                     {
-                        if (ugo > 0)
+                        ent.UpgradeOpen();
+                        ent.Erase();
+                    }
+                    Logger.GLogger.LogInformation("PS element successfully converted are deleted");
+                    // Usage is deducted before Commit. A failure from the usage service aborts the
+                    // transaction, so the erasures and new objects are discarded.
+                    try
+                    {
+                        if (payAsUgo)
                         {
-                            SR_UsageReader.LogUsageInfoAsync("PS conversion on doc: " + Path.GetFileName(db.Filename), ugo, "SolidConvert").GetAwaiter().GetResult();
-                            SR_UsageReader.IncrementUnitConsumedAsync(ugo).GetAwaiter().GetResult();
+                            if (ugo > 0)
+                            {
+                                SR_UsageReader.LogUsageInfoAsync("PS conversion on doc: " + Path.GetFileName(db.Filename), ugo, "SolidConvert").GetAwaiter().GetResult();
+                                SR_UsageReader.IncrementUnitConsumedAsync(ugo).GetAwaiter().GetResult();
+                            }
+                            Logger.GLogger.LogInformation($"Processing Completed. Unit Consumed {ugo}");
                         }
-                        Logger.GLogger.LogInformation($"Processing Completed. Unit Consumed {ugo}");
+
+
+                        tr.Commit();
+                        return;
+                    }
+                    catch (HttpRequestException ex)
+                    {
+                        // API fail to respond
+                        Logger.GLogger.LogInformation("Processing Aborted for. "  + Path.GetFileName(db.Filename) + " due to " + ex.Message);
+                        tr.Abort();
                     }
 
+                    finally
+                    {
 
-                    tr.Commit();
-                    return;
+                        // The using block disposes the transaction again after this. The return inside
+                        // try still runs this finally block.
+                        tr.Dispose();
+                    }
                 }
-                catch (HttpRequestException ex)
-                {
-                    // API fail to respond
-                    Logger.GLogger.LogInformation("Processing Aborted for. "  + Path.GetFileName(db.Filename) + " due to " + ex.Message);
-                    tr.Abort();
-                }
-
-                finally
-                {
-
-                    // The using block disposes the transaction again after this. The return inside
-                    // try still runs this finally block.
-                    tr.Dispose();
-                }
+            }
+            catch (System.Exception ex)
+            {
+                Logger.GLogger.LogInformation("Processing Aborted due to " + ex.Message);
             }
         }
 

@@ -139,9 +139,9 @@ namespace SyleVia.IFCManager
                 s.Directrix = trimmedCurve; // The circular path
                 s.Radius = tubeStartRadius; // Radius of the cross-section
                 s.InnerRadius = 0.0;       // Solid (not hollow)
-                s.StartParam = 0.0;
-                // The sweep runs over the sweep angle counted from zero, not from startAngle.
-                s.EndParam = sweepAngle;
+                // The sweep runs over the trimmed range, in the basis circle's parameters.
+                s.StartParam = startAngle;
+                s.EndParam = startAngle + sweepAngle;
             });
 
             SR_IFC_ExportHelper.SetColor(model, torus, comp.GetProperty("COLOR"));

@@ -95,10 +95,11 @@ namespace SyleVia.IFCManager
         private static IfcFacetedBrep CreateFacetedBrep(IfcStore model, List<XbimPoint3D> vertices)
         {
             // The first two faces are the base and top caps, and the other four are the sides,
-            // each joining an edge of the base to the matching edge of the top.
+            // each joining an edge of the base to the matching edge of the top. The base runs
+            // backwards so that its normal, like every other, points out of the box.
             List<List<XbimPoint3D>> faceVertices = new List<List<XbimPoint3D>>
             {
-                new List<XbimPoint3D> { vertices[0], vertices[1], vertices[2], vertices[3] },
+                new List<XbimPoint3D> { vertices[3], vertices[2], vertices[1], vertices[0] },
                 new List<XbimPoint3D> { vertices[4], vertices[5], vertices[6], vertices[7] },
                 new List<XbimPoint3D> { vertices[0], vertices[1], vertices[5], vertices[4] },
                 new List<XbimPoint3D> { vertices[1], vertices[2], vertices[6], vertices[5] },

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xbim.Ifc;
 using Xbim.Ifc4.Interfaces;
 using Xbim.Ifc4.MeasureResource;
@@ -18,8 +19,8 @@ namespace SyleVia.IFCManager
     public class SR_IFC_Cone
     {
         /// <summary>
-        /// Returns numberOfPoints + 1 points, with the first point repeated at the end; the
-        /// face-building code depends on this closing point.
+        /// Returns numberOfPoints points; the loop closes by itself, so the first point is not
+        /// repeated at the end.
         /// </summary>
         private static List<XbimPoint3D> GenerateCirclePoints(double radius,
             XbimPoint3D centerPoint, XbimVector3D axis, int numberOfPoints)
@@ -58,9 +59,6 @@ namespace SyleVia.IFCManager
                 angle += angleStep;
             }
 
-            // Close the circle by adding the first point again
-            points.Add(points[0]);
-
             return points;
         }
         /// <summary>
@@ -77,8 +75,7 @@ namespace SyleVia.IFCManager
             );
         }
         /// <summary>
-        /// Gives the base ring followed by the apex ring, each holding tesNum + 1 points with the
-        /// closing one included.
+        /// Gives the base ring followed by the apex ring, each holding tesNum points.
         /// </summary>
         private static List<XbimPoint3D> GetVertexList(short tesNum, XbimPoint3D basePoint, XbimPoint3D apexPoint,
             double baseRadius, double apexRadius)
@@ -99,15 +96,14 @@ namespace SyleVia.IFCManager
         }
         private static IfcFacetedBrep CreateFacetedBrep(IfcStore model, List<XbimPoint3D> vertices)
         {
-            // count is one ring including its closing point, so with tesNum 12 the count is 13 and
-            // both caps are 13-point loops.
+            // count is one ring, so with tesNum 12 both caps are 12-point loops. The rings run
+            // round the axis, so the base ring is reversed to face away from the apex.
             int count = vertices.Count / 2;
-            IfcFace baseFace = CreateFace(model, vertices.GetRange(0, count));
+            IfcFace baseFace = CreateFace(model, Enumerable.Reverse(vertices.GetRange(0, count)).ToList());
             IfcFace apexFace = CreateFace(model, vertices.GetRange(count, count));
             List<IfcFace> sideFaces = new List<IfcFace>();
 
-            // Joins each segment of the base ring to the matching segment of the apex ring; the
-            // closing duplicate point lets j + 1 reach the first position again.
+            // Joins each segment of the base ring to the matching segment of the apex ring.
             for (int j = 0; j < count - 1; j++)
             {
                 sideFaces.Add(CreateSideFace(model,
@@ -116,8 +112,7 @@ namespace SyleVia.IFCManager
                     vertices[count + j + 1],
                     vertices[count + j]));
             }
-            // This extra face joins the closing point back to the start, so its two ends fall on
-            // the same positions and it has no area.
+            // This last face joins the last point of each ring back to its first.
             sideFaces.Add(CreateSideFace(model,
                     vertices[count - 1],
                     vertices[0],
@@ -172,9 +167,8 @@ namespace SyleVia.IFCManager
         {
             IfcPolyLoop polyLoop = model.Instances.New<IfcPolyLoop>(pl =>
             {
-                // p1 is repeated at the end so side loops are closed the same way the cap loops
-                // are.
-                foreach (var vertex in new List<XbimPoint3D> { p1, p2, p3, p4,p1})
+                // The side loops close from p4 back to p1 by themselves, as the cap loops do.
+                foreach (var vertex in new List<XbimPoint3D> { p1, p2, p3, p4})
                 {
                     IfcCartesianPoint cp = model.Instances.New<IfcCartesianPoint>(cartesionPoint =>
                     {

@@ -114,8 +114,9 @@ namespace SyleVia.IFCManager
             
             var profileDef = CreateProfileDef(model, profilePoints);            
             
-            // revolve dome profile
-            var revolvedDomeSolid = MakeRevolveAreaSolid(model, profileDef, new XbimPoint3D(0, 0, 0), new XbimVector3D(0, 0, 1), 360 / 180 * Math.PI);           
+            // revolve dome profile about its X axis, which lies in the profile's plane and which
+            // the Position below turns onto the normal
+            var revolvedDomeSolid = MakeRevolveAreaSolid(model, profileDef, new XbimPoint3D(0, 0, 0), new XbimVector3D(1, 0, 0), 360 / 180 * Math.PI);           
             
             // The normal is normalized before its components are written into the placement
             // directions.

@@ -352,12 +352,12 @@ namespace SyleVia.IFCManager
             rotationMatrix[14] = 0;
             rotationMatrix[15] = 1;
 
-            // XbimMatrix3D uses row vectors, so the 3x3 block is passed through as is and the
+            // XbimMatrix3D uses row vectors, so the 3x3 block is passed transposed and the
             // translation goes into the last row (OffsetX/Y/Z).
             return new XbimMatrix3D(
-                rotationMatrix[0], rotationMatrix[1], rotationMatrix[2], 0,
-                rotationMatrix[4], rotationMatrix[5], rotationMatrix[6], 0,
-                rotationMatrix[8], rotationMatrix[9], rotationMatrix[10], 0,
+                rotationMatrix[0], rotationMatrix[4], rotationMatrix[8], 0,
+                rotationMatrix[1], rotationMatrix[5], rotationMatrix[9], 0,
+                rotationMatrix[2], rotationMatrix[6], rotationMatrix[10], 0,
                 rotationMatrix[3], rotationMatrix[7], rotationMatrix[11], 1
             );
         }
@@ -403,12 +403,13 @@ namespace SyleVia.IFCManager
         /// <summary>
         /// Returns false without changes when there is no representation, no "SweptSolid"
         /// representation, or no extruded solid in it. Otherwise the styles of the solid's first
-        /// styled item are replaced by a colour with red 1, green 0, blue 1.
+        /// styled item, or of a new one when it has none, are replaced by a colour with red 1,
+        /// green 0, blue 1.
         /// </summary>
         bool AddNewSurfaceStyle(IfcBuildingElement element)
         {
-            var repr = element.Representation.Representations;
-            if (repr.Count == 0)
+            var repr = element.Representation?.Representations;
+            if (repr == null || repr.Count == 0)
             {
                 return false;
             }
@@ -448,6 +449,8 @@ namespace SyleVia.IFCManager
                 style.Styles.Add(shad);
 
                 assignment.Styles.Add(style);
+                if (curStyle == null)
+                    curStyle = element.Model.Instances.New<IfcStyledItem>(s => s.Item = sweptSolid);
                 curStyle.Styles.Clear();
                 curStyle.Styles.Add(assignment);
 

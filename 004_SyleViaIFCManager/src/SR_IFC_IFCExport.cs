@@ -55,8 +55,9 @@ namespace SyleVia.IFCManager
                     var prsd = model.Instances.New<IfcProductDefinitionShape>();
                     prsd.Representations.Add(shape);
                     ifcPipe.Representation = prsd;
-                    // The placement is new and has no relative placement set here.
-                    var lp = model.Instances.New<IfcLocalPlacement>();
+                    // The graphics are in world coordinates, so the placement is the identity at
+                    // the origin.
+                    var lp = model.Instances.New<IfcLocalPlacement>(p => p.RelativePlacement = model.Instances.New<IfcAxis2Placement3D>(a => a.Location = model.Instances.New<IfcCartesianPoint>(pt => pt.SetXYZ(0, 0, 0))));
                     ifcPipe.ObjectPlacement = lp;
                 }
                 // add properties to comp
@@ -141,7 +142,7 @@ namespace SyleVia.IFCManager
                 var prsd = model.Instances.New<IfcProductDefinitionShape>();
                 prsd.Representations.Add(shape);
                 ifcPipe.Representation = prsd;
-                var lp = model.Instances.New<IfcLocalPlacement>();
+                var lp = model.Instances.New<IfcLocalPlacement>(p => p.RelativePlacement = model.Instances.New<IfcAxis2Placement3D>(a => a.Location = model.Instances.New<IfcCartesianPoint>(pt => pt.SetXYZ(0, 0, 0))));
                 ifcPipe.ObjectPlacement = lp;
                 txn.Commit();
             }

@@ -20,14 +20,14 @@ namespace SyleVia.IFCManager
     internal class SR_IFC_MiteredPipe
     {
         /// <summary>
-        /// Returns tesNum + 2 points on a circle of the given radius around startPoint, in the
-        /// plane normal to startPoint→endPoint. With tesNum = 10 there are 12 points: angles 0,
-        /// 36°, …, 360°, then points[0] appended again.
+        /// Returns tesNum points on a circle of the given radius around startPoint, in the
+        /// plane normal to startPoint→endPoint. With tesNum = 10 there are 10 points: angles 0,
+        /// 36°, …, 324°; the loop closes by itself.
         /// </summary>
         private static List<Xbim.Common.Geometry.XbimPoint3D> GetSamplePointsOnCirArc3D(Xbim.Common.Geometry.XbimPoint3D startPoint, Xbim.Common.Geometry.XbimPoint3D endPoint, double radius, int tesNum)
         {
-            // The step divides by tesNum - 1 after this increment, so the last loop point sits at
-            // 2π and lands on the first point.
+            // The step divides by tesNum - 1 after this increment, so the loop stops one step
+            // before 2π, where it would land on the first point.
             tesNum = tesNum + 1;
             // startPoint and endPoint must differ; a zero-length axis has no direction to
             // normalize.
@@ -59,7 +59,7 @@ namespace SyleVia.IFCManager
 
             List<Xbim.Common.Geometry.XbimPoint3D> points = new List<Xbim.Common.Geometry.XbimPoint3D>();
 
-            for (int i = 0; i < tesNum; i++)
+            for (int i = 0; i < tesNum - 1; i++)
             {
                 double angle = 2 * Math.PI * i / (tesNum - 1);
                 double x = radius * Math.Cos(angle);
@@ -73,45 +73,43 @@ namespace SyleVia.IFCManager
                 points.Add(point);
             }
 
-            points.Add(points[0]);
-
             return points;
         }
 
         /// <summary>
-        /// Orthogonal projection, so it moves the point along planeNormal and not along the pipe
-        /// axis. planeNormal is taken as unit length; a longer vector scales the offset wrongly.
+        /// Moves the point along the pipe axis onto the plane, so it stays on the cylinder; neither
+        /// planeNormal nor axis need be unit length.
         /// </summary>
-        private static Xbim.Common.Geometry.XbimPoint3D ProjectToPlane(Xbim.Common.Geometry.XbimPoint3D point, Xbim.Common.Geometry.XbimPoint3D planeOrigin, Xbim.Common.Geometry.XbimVector3D planeNormal)
+        private static Xbim.Common.Geometry.XbimPoint3D ProjectToPlane(Xbim.Common.Geometry.XbimPoint3D point, Xbim.Common.Geometry.XbimPoint3D planeOrigin, Xbim.Common.Geometry.XbimVector3D planeNormal, Xbim.Common.Geometry.XbimVector3D axis)
         {
             Xbim.Common.Geometry.XbimVector3D pointToPoint = new Xbim.Common.Geometry.XbimVector3D(point.X - planeOrigin.X, point.Y - planeOrigin.Y, point.Z - planeOrigin.Z);
-            double dotProduct = pointToPoint.DotProduct(planeNormal);
+            double dotProduct = pointToPoint.DotProduct(planeNormal) / axis.DotProduct(planeNormal);
             return new Xbim.Common.Geometry.XbimPoint3D(
-                point.X - dotProduct * planeNormal.X,
-                point.Y - dotProduct * planeNormal.Y,
-                point.Z - dotProduct * planeNormal.Z
+                point.X - dotProduct * axis.X,
+                point.Y - dotProduct * axis.Y,
+                point.Z - dotProduct * axis.Z
             );
         }
 
         /// <summary>
         /// The list holds the start-plane loop followed by the end-plane loop in the same order, so
         /// index i and index i + count/2 are the same angle on the two mitred ends. With tesNum =
-        /// 10 this gives 12 + 12 = 24 points.
+        /// 10 this gives 10 + 10 = 20 points.
         /// </summary>
         private static List<Xbim.Common.Geometry.XbimPoint3D> GetVertexList(short tesNum, Xbim.Common.Geometry.XbimPoint3D startPoint, Xbim.Common.Geometry.XbimPoint3D endPoint, double radius, Xbim.Common.Geometry.XbimVector3D startVector, Xbim.Common.Geometry.XbimVector3D endVector)
         {
             // Both end loops are projected from the same circle at startPoint. Each point's shift
-            // onto the end plane follows endVector.
+            // onto an end plane runs along the pipe axis.
             List<Xbim.Common.Geometry.XbimPoint3D> orig_pt_list = GetSamplePointsOnCirArc3D(startPoint, endPoint, radius, tesNum);
             orig_pt_list.Count();
             List<Xbim.Common.Geometry.XbimPoint3D> pt_list = new List<Xbim.Common.Geometry.XbimPoint3D>();
             foreach (Xbim.Common.Geometry.XbimPoint3D pt in orig_pt_list)
             {
-                pt_list.Add(ProjectToPlane(pt, startPoint, startVector));
+                pt_list.Add(ProjectToPlane(pt, startPoint, startVector, endPoint - startPoint));
             }
             foreach (Xbim.Common.Geometry.XbimPoint3D pt in orig_pt_list)
             {
-                pt_list.Add(ProjectToPlane(pt, endPoint, endVector));
+                pt_list.Add(ProjectToPlane(pt, endPoint, endVector, endPoint - startPoint));
             }
 
             return pt_list;
@@ -128,8 +126,9 @@ namespace SyleVia.IFCManager
         {
             int verticesPerLoop = vertices.Count / 2;
 
-            // Top and bottom faces
-            Xbim.Ifc4.TopologyResource.IfcFace topFace = CreateFace(model, vertices.GetRange(0, verticesPerLoop));
+            // Top and bottom faces; the start loop runs round the axis, so it is reversed to face
+            // away from the end
+            Xbim.Ifc4.TopologyResource.IfcFace topFace = CreateFace(model, Enumerable.Reverse(vertices.GetRange(0, verticesPerLoop)).ToList());
             Xbim.Ifc4.TopologyResource.IfcFace bottomFace = CreateFace(model, vertices.GetRange(verticesPerLoop, verticesPerLoop));
 
             List<Xbim.Ifc4.TopologyResource.IfcFace> sideFaces = new List<Xbim.Ifc4.TopologyResource.IfcFace>();
@@ -202,8 +201,8 @@ namespace SyleVia.IFCManager
         {
             Xbim.Ifc4.TopologyResource.IfcPolyLoop polyLoop = model.Instances.New<Xbim.Ifc4.TopologyResource.IfcPolyLoop>(pl =>
             {
-                // p1 is repeated to close the polygon.
-                foreach (var vertex in new List<Xbim.Common.Geometry.XbimPoint3D> { p1, p2, p3, p4, p1 })
+                // The polygon closes from p4 back to p1 by itself.
+                foreach (var vertex in new List<Xbim.Common.Geometry.XbimPoint3D> { p1, p2, p3, p4 })
                 {
                     Xbim.Ifc4.GeometryResource.IfcCartesianPoint cartesianPoint = model.Instances.New<Xbim.Ifc4.GeometryResource.IfcCartesianPoint>(cp =>
                     {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Xbim.Common.Geometry;
 using Xbim.Ifc;
 using Xbim.Ifc4.GeometricModelResource;
@@ -12,7 +13,7 @@ namespace SyleVia.IFCManager
         // cal function
         private static List<XbimPoint3D> GetSamplePointsOnCirArc3D(XbimPoint3D startPoint, XbimPoint3D endPoint, double radius, int tesNum)
         {
-            // each plane has (tesNum+1) vertices
+            // each plane has tesNum vertices, one per step of 360 / tesNum degrees
             tesNum++;
             // The axis from start to end. If the two points coincide, this vector has zero length
             // and the normalisation has no meaningful direction.
@@ -43,11 +44,11 @@ namespace SyleVia.IFCManager
 
             // Calculate the 2D coordinates of the vertices of the 3D circle using the perpendicular vectors
             List<XbimPoint3D> points = new List<XbimPoint3D>();
-            for (int i = 0; i < tesNum; i++)
+            for (int i = 0; i < tesNum - 1; i++)
             {
                 // The step divides by (tesNum - 1), which is the caller's original count. With
-                // tesNum 10, the loop runs 11 times in steps of 36 degrees, and the last point at
-                // 360 degrees repeats the first.
+                // tesNum 10, the loop runs 10 times in steps of 36 degrees and stops before 360
+                // degrees, where it would repeat the first point.
                 double angle = 2 * System.Math.PI * i / (tesNum - 1);
                 double x = radius * System.Math.Cos(angle);
                 double y = radius * System.Math.Sin(angle);
@@ -64,17 +65,13 @@ namespace SyleVia.IFCManager
                 points.Add(point);
             }
 
-            // add the first vertex to close the loop
-            points.Add(points[0]); 
-
-            // With an input of 10, this returns 12 points: 11 from the loop plus the appended
-            // first point, so the last two coincide with the first.
+            // With an input of 10, this returns 10 points; the loop closes by itself.
             return points;
         }
 
 
         // cal function
-        private static XbimPoint3D ProjectToPlane(XbimPoint3D point, XbimPoint3D planeOrigin, XbimVector3D planeNormal)
+        private static XbimPoint3D ProjectToPlane(XbimPoint3D point, XbimPoint3D planeOrigin, XbimVector3D planeNormal, XbimVector3D axis)
         {
             XbimVector3D vectorToPoint = new XbimVector3D(
                 point.X - planeOrigin.X,
@@ -82,16 +79,16 @@ namespace SyleVia.IFCManager
                 point.Z - planeOrigin.Z
             );
 
-            // This equals the true distance to the plane only when planeNormal has unit length. A
-            // longer vector scales the shift, so the point no longer lands on the plane.
-            double projectionDistance = vectorToPoint.DotProduct(planeNormal);
+            // The shift along the axis that lands on the plane, whatever the lengths of
+            // planeNormal and axis.
+            double projectionDistance = vectorToPoint.DotProduct(planeNormal) / axis.DotProduct(planeNormal);
 
-            // The point moves along the plane normal, not along the pipe axis. On a tilted end
-            // plane, the cap outline is the circle's orthogonal projection onto that plane.
+            // The point moves along the pipe axis, so on a tilted end plane the cap outline stays
+            // on the cylinder.
             XbimPoint3D projectedPoint = new XbimPoint3D(
-                point.X - projectionDistance * planeNormal.X,
-                point.Y - projectionDistance * planeNormal.Y,
-                point.Z - projectionDistance * planeNormal.Z
+                point.X - projectionDistance * axis.X,
+                point.Y - projectionDistance * axis.Y,
+                point.Z - projectionDistance * axis.Z
             );
 
             return projectedPoint;
@@ -110,15 +107,15 @@ namespace SyleVia.IFCManager
             {
                 // The first half of the list is the start cap, the second half the end cap. Both
                 // come from the same circle in the same order, so index i pairs with index n + i.
-                vertices.Add(ProjectToPlane(point, startPoint, startVector));
+                vertices.Add(ProjectToPlane(point, startPoint, startVector, endPoint - startPoint));
             }
 
             foreach (XbimPoint3D point in circlePoints)
             {
-                vertices.Add(ProjectToPlane(point, endPoint, endVector));
+                vertices.Add(ProjectToPlane(point, endPoint, endVector, endPoint - startPoint));
             }
 
-            // For tesNum 10, this returns 24 vertices: 12 per cap.
+            // For tesNum 10, this returns 20 vertices: 10 per cap.
             return vertices;
         }
 
@@ -128,7 +125,8 @@ namespace SyleVia.IFCManager
             // This relies on GetVertexList's layout of two equal halves, each holding one cap.
             int n = vertices.Count / 2;
 
-            IfcFace topFace = CreateFace(model, vertices.GetRange(0, n));
+            // The start cap runs round the axis, so it is reversed to face away from the end.
+            IfcFace topFace = CreateFace(model, Enumerable.Reverse(vertices.GetRange(0, n)).ToList());
             IfcFace bottomFace = CreateFace(model, vertices.GetRange(n, n));
             List<IfcFace> sideFaces = new List<IfcFace>();
 
@@ -136,7 +134,7 @@ namespace SyleVia.IFCManager
             for (int i = 0; i < n - 1; i++)
             {
                 // Each side quad joins consecutive points on the start cap to the matching points
-                // on the end cap. For n = 12, this loop makes 11 quads.
+                // on the end cap. For n = 10, this loop makes 9 quads.
                 sideFaces.Add(CreateSideFace(model, vertices[i], vertices[i + 1], vertices[n + i + 1], vertices[n + i]));
             }
 
@@ -195,8 +193,8 @@ namespace SyleVia.IFCManager
         {
             IfcPolyLoop polyLoop = model.Instances.New<IfcPolyLoop>(pl =>
             {
-                // p1 is repeated so that the four corners are followed by a return to the start.
-                foreach (XbimPoint3D vertex in new List<XbimPoint3D> { p1, p2, p3, p4, p1 })
+                // The four corners close from p4 back to p1 by themselves.
+                foreach (XbimPoint3D vertex in new List<XbimPoint3D> { p1, p2, p3, p4 })
                 {
                     IfcCartesianPoint cartPoint = model.Instances.New<IfcCartesianPoint>(cp =>
                     {

@@ -182,7 +182,10 @@ namespace Xbim.Ifc4.SharedComponentElements
 namespace Xbim.Ifc4.GeometricConstraintResource
 {
     [Express("PlacementRelTo,RelativePlacement")]
-    public class IfcLocalPlacement : PersistEntity { }
+    public class IfcLocalPlacement : PersistEntity
+    {
+        public IfcAxis2Placement3D RelativePlacement { get; set; }
+    }
 }
 
 namespace Xbim.Ifc4.RepresentationResource

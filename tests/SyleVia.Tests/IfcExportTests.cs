@@ -1,8 +1,13 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using SyleVia.IFCManager;
+using Xbim.Common.Step21;
+using Xbim.Ifc;
+using Xbim.IO;
 using Xunit;
 
 namespace SyleVia.Tests
@@ -45,6 +50,44 @@ namespace SyleVia.Tests
         static string Line(string text, string entity, string containing) =>
             text.Split('\n').Single(l => l.Contains("=" + entity + "(") && l.Contains(containing));
 
+        /// <summary>Each entity of a STEP text by its label: "#5" gives "IFCDIRECTION((1.,0.,0.))".</summary>
+        static Dictionary<string, string> Entities(string text) =>
+            Regex.Matches(text, @"^(#\d+)=(.*);$", RegexOptions.Multiline).Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+
+        static string[] Refs(string body) => Regex.Matches(body, @"#\d+").Cast<Match>().Select(m => m.Value).ToArray();
+
+        /// <summary>
+        /// Asserts that no face loop of a faceted brep repeats a point and that each loop, by the
+        /// right-hand rule, faces away from the middle of its solid; gives each brep's points.
+        /// </summary>
+        static List<double[][]> AssertClosedOutwardBreps(string text)
+        {
+            var e = Entities(text);
+            var breps = new List<double[][]>();
+            foreach (string brep in e.Keys.Where(k => e[k].StartsWith("IFCFACETEDBREP(")))
+            {
+                var loops = Refs(e[Refs(e[brep])[0]]).Select(face => Refs(e[Refs(e[Refs(e[face])[0]])[0]]).Select(pt => Regex.Matches(e[pt], @"-?[\d.]+(E-?\d+)?")
+                    .Cast<Match>().Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToArray()).ToArray()).ToArray();
+                var all = loops.SelectMany(l => l).ToArray();
+                foreach (var loop in loops)
+                {
+                    Assert.DoesNotContain(loop, p => loop.Count(q => p.Zip(q, (a, b) => Math.Abs(a - b)).Sum() < 1e-6) > 1);
+                    var n = new double[3];
+                    for (int i = 0; i < loop.Length; i++)
+                        for (int k = 0; k < 3; k++)
+                            n[k] += (loop[i][(k + 1) % 3] - loop[(i + 1) % loop.Length][(k + 1) % 3]) * (loop[i][(k + 2) % 3] + loop[(i + 1) % loop.Length][(k + 2) % 3]);
+                    Assert.True(Enumerable.Range(0, 3).Sum(k => n[k] * (loop.Average(p => p[k]) - all.Average(p => p[k]))) > 0);
+                }
+                breps.Add(all);
+            }
+            return breps;
+        }
+
+        /// <summary>A mitred cylinder of radius 2 along X whose end is cut at 45 degrees.</summary>
+        static SR_Graphic Mitred() => G("SR_MITEREDCYLINDER", P("MITEREDCYLINDER_STARTPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 0)),
+            P("MITEREDCYLINDER_ENDPOINT", SR_PropertyType.SR_DT_Point3D, Pt(10, 0, 0)), P("MITEREDCYLINDER_RADIUS", SR_PropertyType.SR_DT_Double, 2.0),
+            P("MITEREDCYLINDER_STARTVECTOR", SR_PropertyType.SR_DT_Vector3D, V(1, 0, 0)), P("MITEREDCYLINDER_ENDVECTOR", SR_PropertyType.SR_DT_Vector3D, V(1, 0, 1)));
+
         [Fact]
         public void ExportSRComps_WritesOneElementPerComponentWithShapesStyleLayerAndProperties()
         {
@@ -54,7 +97,7 @@ namespace SyleVia.Tests
                 Comp("ELBOW", "Elbow 1", G("SR_TORUS", P("TORUS_TUBESTARTPOINT", SR_PropertyType.SR_DT_Point3D, Pt(50, 0, 0)),
                     P("TORUS_CENTERPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 0)), P("TORUS_STARTAXIS", SR_PropertyType.SR_DT_Vector3D, V(1, 0, 0)),
                     P("TORUS_NORMAL", SR_PropertyType.SR_DT_Vector3D, V(0, 0, 1)), P("TORUS_TUBESTARTRADIUS", SR_PropertyType.SR_DT_Double, 5.0),
-                    P("TORUS_SWEEPNGLLE", SR_PropertyType.SR_DT_Double, 1.5), P("TORUS_STARTANGLLE", SR_PropertyType.SR_DT_Double, 0.0))),
+                    P("TORUS_SWEEPNGLLE", SR_PropertyType.SR_DT_Double, 1.5), P("TORUS_STARTANGLLE", SR_PropertyType.SR_DT_Double, 0.5))),
                 Comp("GATE VALVE", "Valve 1",
                     G("SR_SPHERE", P("SPHERE_CENTERPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 0)), P("SPHERE_RADIUS", SR_PropertyType.SR_DT_Double, 3.0),
                         P("SPHERE_NORMAL", SR_PropertyType.SR_DT_Vector3D, V(0, 0, 1))),
@@ -65,9 +108,7 @@ namespace SyleVia.Tests
                 Comp("CONCENTRIC REDUCER", "Reducer 1", G("SR_CONE", P("CONE_BASEPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 0)),
                     P("CONE_APEXPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 20)), P("CONE_BASERADIUS", SR_PropertyType.SR_DT_Double, 6.0),
                     P("CONE_APEXRADIUS", SR_PropertyType.SR_DT_Double, 4.0))),
-                Comp("FLANGE", "Flange 1", G("SR_MITEREDCYLINDER", P("MITEREDCYLINDER_STARTPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 0)),
-                    P("MITEREDCYLINDER_ENDPOINT", SR_PropertyType.SR_DT_Point3D, Pt(10, 0, 0)), P("MITEREDCYLINDER_RADIUS", SR_PropertyType.SR_DT_Double, 2.0),
-                    P("MITEREDCYLINDER_STARTVECTOR", SR_PropertyType.SR_DT_Vector3D, V(1, 0, 0)), P("MITEREDCYLINDER_ENDVECTOR", SR_PropertyType.SR_DT_Vector3D, V(1, 0, 0)))),
+                Comp("FLANGE", "Flange 1", Mitred()),
                 Comp("VESSEL", "Head 1", G("SR_DOME", P("DOME_CENTERPOINT", SR_PropertyType.SR_DT_Point3D, Pt(0, 0, 0)),
                     P("DOME_NORMAL", SR_PropertyType.SR_DT_Vector3D, V(0, 0, 1)), P("DOME_RADIUS", SR_PropertyType.SR_DT_Double, 10.0),
                     P("DOME_HEIGHT", SR_PropertyType.SR_DT_Double, 5.0))));
@@ -95,6 +136,28 @@ namespace SyleVia.Tests
             Assert.Contains("'LongDescription',$,IFCTEXT('Valve 1'),$", text);
             // an integer property has no value case: it is written without a nominal value
             Assert.Contains("=IFCPROPERTYSINGLEVALUE('Count',$,$,$);", text);
+            var e = Entities(text);
+            Assert.Equal(6, e.Values.Count(v => Regex.IsMatch(v, @"^IFCLOCALPLACEMENT\(\$,#\d+\)$")));
+            // the torus sweeps over its trimmed range; the dome's profile turns about its own X axis
+            Assert.EndsWith(",0.5,2.)", e.Values.Single(v => v.StartsWith("IFCSWEPTDISKSOLID(")));
+            Assert.Equal("IFCDIRECTION((1.,0.,0.))", e[Refs(e[Refs(e.Values.Single(v => v.StartsWith("IFCREVOLVEDAREASOLID(")))[2]])[1]]);
+            // box, cone and mitred cylinder; the mitred ends stay on the cylinder
+            Assert.All(AssertClosedOutwardBreps(text)[2], p => Assert.Equal(4, p[1] * p[1] + p[2] * p[2], 6));
+        }
+
+        [Fact]
+        public void MiteredPipeTest_WritesAClosedOutwardShellOnTheCylinder()
+        {
+            var model = IfcStore.Create(new XbimEditorCredentials { EditorsOrganisationName = "", ApplicationDevelopersName = "" }, XbimSchemaVersion.Ifc4x1, XbimStoreType.EsentDatabase);
+            using (var txn = model.BeginTransaction("Pipe"))
+            {
+                SR_IFC_MiteredPipeTest.GetMiteredPipeAsMesh(model, Mitred());
+                txn.Commit();
+            }
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ifc");
+            model.SaveAs(file);
+            Assert.All(AssertClosedOutwardBreps(File.ReadAllText(file)).Single(), p => Assert.Equal(4, p[1] * p[1] + p[2] * p[2], 6));
+            File.Delete(file);
         }
 
         [Fact]

@@ -234,7 +234,7 @@ namespace FenteRix
             }
             catch (Exception ex)
             {
-                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nError: Exception while adding nozzle.\n" + ex.Message);
+                Plant3DObjects.ED.WriteMessage("\nError: Exception while adding nozzle.\n" + ex.Message);
             }
             return oNozzleId;
         }

@@ -3,6 +3,7 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using System;
+using System.Globalization;
 
 
 public class DEC_KS_PLATE : IPSBaseCEntity
@@ -79,7 +80,7 @@ public class DEC_KS_PLATE : IPSBaseCEntity
             // other count of parts, including an uppercase X, leaves it 0.
             if (arr.Length == 3)
             {
-                mHeight = Double.Parse(arr[1]);
+                mHeight = Double.Parse(arr[1], CultureInfo.InvariantCulture);
             }
             return 1;
         }

@@ -127,9 +127,9 @@ namespace SyleVia.Tests
             string plate = string.Join("\n", JObject.Parse(Source)["entities"][2]["list"]) + "\nGroupFamilyclass =Walls";
             var props = new KS_CatalogProps(plate);
 
-            Assert.Equal("200x12x400", props.PartName);
+            Assert.Equal("200x12.5x400", props.PartName);
             var list = props.ToCompPropsCollection().GetCompPropsByAppName("PSProps");
-            Assert.Equal(new[] { "PartName=200x12x400", "PositionNumber=P7", "Familyclass=Plates", "Displayclass=Plates" }, list.Select(p => p.Name + "=" + p.Value));
+            Assert.Equal(new[] { "PartName=200x12.5x400", "PositionNumber=P7", "Familyclass=Plates", "Displayclass=Plates" }, list.Select(p => p.Name + "=" + p.Value));
         }
 
         /// <summary>The solid's placing transform (its last) maps X and Y onto the listed axes and the origin onto the listed point.</summary>

@@ -4,6 +4,7 @@ using SolvaRia.SharedCode;
 
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 using OPM = Autodesk.AutoCAD.Windows.OPM;
@@ -19,6 +20,8 @@ namespace JalbeZo
         // Set once the properties are added, so a load retried after a later failure does not add
         // them a second time.
         static bool mPropsAdded;
+        // Counts the properties added so far, so a failure part way through resumes after them.
+        static int mPropsCount;
 
         /// <summary>
         /// Initialize only subscribes. The real loading waits for the first DocumentActivated,
@@ -101,10 +104,11 @@ namespace JalbeZo
                         // One CustomProp is added for each schema property.
                         if (!mPropsAdded)
                         {
-                            foreach (PropSchema newProp in PropMapManager.GlobInstance.GetAllProps())
+                            foreach (PropSchema newProp in PropMapManager.GlobInstance.GetAllProps().Skip(mPropsCount))
                             {
                                 CustomProp garmentProp = new CustomProp (newProp);
                                 PPM.AddProperty(garmentProp);
+                                mPropsCount++;
                             }
                             mPropsAdded = true;
                         }

@@ -41,15 +41,21 @@ namespace JalbeZo
                 acadApp = mAppsKey.CreateSubKey(APP_NAME);
             }
 
-            acadApp.SetValue("DESCRIPTION", APP_NAME, RegistryValueKind.String);
-            acadApp.SetValue("LOADCTRLS", 14, RegistryValueKind.DWord);
-            // LOADER records where this assembly is running from, so after moving the DLL the
-            // command must be run again.
-            acadApp.SetValue("LOADER", loaderPath, RegistryValueKind.String);
-            // 1 marks the loader as a .NET assembly.
-            acadApp.SetValue("MANAGED", 1, RegistryValueKind.DWord);
+            try
+            {
+                acadApp.SetValue("DESCRIPTION", APP_NAME, RegistryValueKind.String);
+                acadApp.SetValue("LOADCTRLS", 14, RegistryValueKind.DWord);
+                // LOADER records where this assembly is running from, so after moving the DLL the
+                // command must be run again.
+                acadApp.SetValue("LOADER", loaderPath, RegistryValueKind.String);
+                // 1 marks the loader as a .NET assembly.
+                acadApp.SetValue("MANAGED", 1, RegistryValueKind.DWord);
+            }
+            finally
+            {
+                acadApp.Close();
+            }
 
-            acadApp.Close();
             mAppsKey.Close();
         }
 

@@ -30,7 +30,14 @@ namespace FenteRix
 		/// </summary>
 		public void LogInformation(string data)
 		{
-			System.IO.File.AppendAllText(logFilePath, "INFO:  " + data + Environment.NewLine);
+			try
+			{
+				System.IO.File.AppendAllText(logFilePath, "INFO:  " + data + Environment.NewLine);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine($"Failed to log: {ex.Message}");
+			}
 		}
 
 		public void LogData(string format, params object[] args)
@@ -45,7 +52,14 @@ namespace FenteRix
 
 		public void LogError(string data)
 		{
-			System.IO.File.AppendAllText(logFilePath, "ERROR:  " + data + Environment.NewLine);
+			try
+			{
+				System.IO.File.AppendAllText(logFilePath, "ERROR:  " + data + Environment.NewLine);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine($"Failed to log: {ex.Message}");
+			}
 		}
 
 		private void Log(string logLevel, string format, params object[] args)

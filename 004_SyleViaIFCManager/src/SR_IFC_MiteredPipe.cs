@@ -83,11 +83,11 @@ namespace SyleVia.IFCManager
         private static Xbim.Common.Geometry.XbimPoint3D ProjectToPlane(Xbim.Common.Geometry.XbimPoint3D point, Xbim.Common.Geometry.XbimPoint3D planeOrigin, Xbim.Common.Geometry.XbimVector3D planeNormal, Xbim.Common.Geometry.XbimVector3D axis)
         {
             Xbim.Common.Geometry.XbimVector3D pointToPoint = new Xbim.Common.Geometry.XbimVector3D(point.X - planeOrigin.X, point.Y - planeOrigin.Y, point.Z - planeOrigin.Z);
-            double dotProduct = pointToPoint.DotProduct(planeNormal) / axis.DotProduct(planeNormal);
+            double distance = pointToPoint.DotProduct(planeNormal) / axis.DotProduct(planeNormal);
             return new Xbim.Common.Geometry.XbimPoint3D(
-                point.X - dotProduct * axis.X,
-                point.Y - dotProduct * axis.Y,
-                point.Z - dotProduct * axis.Z
+                point.X - distance * axis.X,
+                point.Y - distance * axis.Y,
+                point.Z - distance * axis.Z
             );
         }
 
@@ -237,12 +237,12 @@ namespace SyleVia.IFCManager
             Xbim.Common.Geometry.XbimPoint3D startPoint = SR_IFC_ExportHelper.GetXbimPoint3D(comp.GetProperty("MITEREDCYLINDER_STARTPOINT"));
             Xbim.Common.Geometry.XbimPoint3D endPoint = SR_IFC_ExportHelper.GetXbimPoint3D(comp.GetProperty("MITEREDCYLINDER_ENDPOINT"));
             // This value goes into the sampler as the circle's radius.
-            double diameter = SR_IFC_ExportHelper.GetXbimDouble(comp.GetProperty("MITEREDCYLINDER_RADIUS"));
+            double radius = SR_IFC_ExportHelper.GetXbimDouble(comp.GetProperty("MITEREDCYLINDER_RADIUS"));
             string layerName = SR_IFC_ExportHelper.GetXbimString(comp.GetProperty("LAYER"));
             Xbim.Common.Geometry.XbimVector3D startVector = SR_IFC_ExportHelper.GetXbimVector3D(comp.GetProperty("MITEREDCYLINDER_STARTVECTOR"));
             Xbim.Common.Geometry.XbimVector3D endVector = SR_IFC_ExportHelper.GetXbimVector3D(comp.GetProperty("MITEREDCYLINDER_ENDVECTOR"));
 
-            List<Xbim.Common.Geometry.XbimPoint3D> vertex_list = GetVertexList(10, startPoint, endPoint, diameter, startVector, endVector);
+            List<Xbim.Common.Geometry.XbimPoint3D> vertex_list = GetVertexList(10, startPoint, endPoint, radius, startVector, endVector);
             Xbim.Ifc4.GeometricModelResource.IfcFacetedBrep fb = CreateFacetedBrep(model, vertex_list);
 
             SR_IFC_ExportHelper.SetColor(model, fb, comp.GetProperty("COLOR"));

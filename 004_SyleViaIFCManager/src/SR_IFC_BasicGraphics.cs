@@ -46,22 +46,22 @@ namespace SyleVia.IFCManager
             var profile = SR_IFC_ModelBuilder.MakeCircleProfileDef(model, radius);
             var solid = SR_IFC_ModelBuilder.MakeExtrudedAreaSolid(model, profile, height);
 
-            var vx = new XbimVector3D(e_ptCoord.X - s_ptCoord.X, e_ptCoord.Y - s_ptCoord.Y, e_ptCoord.Z - s_ptCoord.Z);
+            var axisVector = new XbimVector3D(e_ptCoord.X - s_ptCoord.X, e_ptCoord.Y - s_ptCoord.Y, e_ptCoord.Z - s_ptCoord.Z);
             // A zero-length axis cannot be normalised into a valid direction, so start and end
             // must differ.
-            var dir = vx.Normalized();
+            var dir = axisVector.Normalized();
             var axis = model.Instances.New<IfcAxis2Placement3D>(p =>
             {
                 p.Location = model.Instances.New<IfcCartesianPoint>(pt => pt.SetXYZ(s_ptCoord.X, s_ptCoord.Y, s_ptCoord.Z));
                 p.Axis = model.Instances.New<IfcDirection>(d => d.SetXYZ(dir.X, dir.Y, dir.Z));
                 // RefDirection must be perpendicular to Axis; crossing with +Z gives that unless
                 // the axis is vertical.
-                var vy = dir.CrossProduct(new XbimVector3D(0, 0, 1));
+                var refVector = dir.CrossProduct(new XbimVector3D(0, 0, 1));
                 // For a vertical axis the cross product with Z is near zero, so +Y is used
                 // instead; e.g. axis (0,0,1) x (0,1,0) gives (-1,0,0).
-                if (vy.Length < 1e-6)
-                    vy = dir.CrossProduct(new XbimVector3D(0, 1, 0));
-                var xDirection = vy.Normalized();
+                if (refVector.Length < 1e-6)
+                    refVector = dir.CrossProduct(new XbimVector3D(0, 1, 0));
+                var xDirection = refVector.Normalized();
                 p.RefDirection = model.Instances.New<IfcDirection>(d => d.SetXYZ(xDirection.X, xDirection.Y, xDirection.Z));
 
             });

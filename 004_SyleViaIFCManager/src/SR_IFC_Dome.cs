@@ -17,7 +17,7 @@ namespace SyleVia.IFCManager
 {
     public class SR_IFC_Dome
     {
-        private static List<XbimPoint3D> Generate3DEllipsePoints(double radius, double height, int nSegments)
+        private static List<XbimPoint3D> Generate3DEllipsePoints(double xRadius, double yRadius, int nSegments)
         {
             List<XbimPoint3D> ellipsePoints = new List<XbimPoint3D>();
             // Each step is a quarter turn split into nSegments parts, and the loop includes both
@@ -28,11 +28,11 @@ namespace SyleVia.IFCManager
             for (int i = 0; i <= nSegments; i++)
             {
                 double angle = i * angleIncrement;
-                double x = radius * Math.Cos(angle);
-                double z = height * Math.Sin(angle);
+                double x = xRadius * Math.Cos(angle);
+                double y = yRadius * Math.Sin(angle);
                 // The arc lies in the XY plane. The second half-axis goes into Y, and Z is always
                 // 0.
-                ellipsePoints.Add(new XbimPoint3D(x, z, 0));
+                ellipsePoints.Add(new XbimPoint3D(x, y, 0));
             }
 
             return ellipsePoints;
@@ -128,15 +128,15 @@ namespace SyleVia.IFCManager
                 p.RefDirection = model.Instances.New<IfcDirection>(d => d.SetXYZ(normalDir.X, normalDir.Y, normalDir.Z));
 
                 // Ensure RefDirection is not parallel to Axis
-                XbimVector3D refDirection = normalDir.CrossProduct(new XbimVector3D(0, 0, 1));
+                XbimVector3D axisDirection = normalDir.CrossProduct(new XbimVector3D(0, 0, 1));
                 // If the normal is parallel to Z, the cross product with Z is near zero, so the
                 // cross product with Y is used instead to get a usable perpendicular.
-                if (refDirection.Length < 1e-6)
+                if (axisDirection.Length < 1e-6)
                 {
-                    refDirection = normalDir.CrossProduct(new XbimVector3D(0, 1, 0));
+                    axisDirection = normalDir.CrossProduct(new XbimVector3D(0, 1, 0));
                 }
-                refDirection = refDirection.Normalized();
-                p.Axis = model.Instances.New<IfcDirection>(d => d.SetXYZ(refDirection.X, refDirection.Y, refDirection.Z));                           
+                axisDirection = axisDirection.Normalized();
+                p.Axis = model.Instances.New<IfcDirection>(d => d.SetXYZ(axisDirection.X, axisDirection.Y, axisDirection.Z));                           
             });
 
             SR_IFC_ExportHelper.SetColor(model, revolvedDomeSolid, comp.GetProperty("COLOR"));

@@ -140,11 +140,10 @@ namespace SyleVia.IFCManager
                 }
             });
 
-            IfcFacetedBrep ret = model.Instances.New<IfcFacetedBrep>(fb =>
+            return model.Instances.New<IfcFacetedBrep>(fb =>
             {
                 fb.Outer = closedShell;
             });
-            return ret;
         }
         public static IfcFacetedBrep GetBoxAsMesh(IfcStore model, SR_Graphic comp)
         {

@@ -129,11 +129,10 @@ namespace SyleVia.IFCManager
                 }
             });
 
-            IfcFacetedBrep ret = model.Instances.New<IfcFacetedBrep>(fb =>
+            return model.Instances.New<IfcFacetedBrep>(fb =>
             {
                 fb.Outer = closedShell;
             });
-            return ret;
         }
         private static IfcFace CreateFace(IfcStore model, List<XbimPoint3D> vertices)
         {
@@ -156,12 +155,10 @@ namespace SyleVia.IFCManager
                 fob.Orientation = true;
             });
 
-            IfcFace ret = model.Instances.New<IfcFace>(f =>
+            return model.Instances.New<IfcFace>(f =>
             {
                 f.Bounds.Add(faceOuterBound);
             });
-
-            return ret;
         }
         private static IfcFace CreateSideFace(IfcStore model, XbimPoint3D p1, XbimPoint3D p2, XbimPoint3D p3, XbimPoint3D p4)
         {
@@ -184,12 +181,10 @@ namespace SyleVia.IFCManager
                 fob.Orientation = true;
             });
 
-            IfcFace ret = model.Instances.New<IfcFace>(f =>
+            return model.Instances.New<IfcFace>(f =>
             {
                 f.Bounds.Add(faceOuterBound);
             });
-
-            return ret;
         }
         public static IfcFacetedBrep GetConeAsMesh(IfcStore model, SR_Graphic comp)
         {

@@ -157,12 +157,10 @@ namespace SyleVia.IFCManager
             });
 
             // Create the faceted brep
-            Xbim.Ifc4.GeometricModelResource.IfcFacetedBrep fb = model.Instances.New<Xbim.Ifc4.GeometricModelResource.IfcFacetedBrep>(f =>
+            return model.Instances.New<Xbim.Ifc4.GeometricModelResource.IfcFacetedBrep>(f =>
             {
                 f.Outer = closedShell;
             });
-
-            return fb;
         }
 
         /// <summary>
@@ -189,12 +187,10 @@ namespace SyleVia.IFCManager
                 fob.Orientation = true;
             });
 
-            Xbim.Ifc4.TopologyResource.IfcFace face = model.Instances.New<Xbim.Ifc4.TopologyResource.IfcFace>(f =>
+            return model.Instances.New<Xbim.Ifc4.TopologyResource.IfcFace>(f =>
             {
                 f.Bounds.Add(faceOuterBound);
             });
-
-            return face;
         }
 
         private static Xbim.Ifc4.TopologyResource.IfcFace CreateSideFace(IfcStore model, Xbim.Common.Geometry.XbimPoint3D p1, Xbim.Common.Geometry.XbimPoint3D p2, Xbim.Common.Geometry.XbimPoint3D p3, Xbim.Common.Geometry.XbimPoint3D p4)
@@ -218,12 +214,10 @@ namespace SyleVia.IFCManager
                 fob.Orientation = true;
             });
 
-            Xbim.Ifc4.TopologyResource.IfcFace face = model.Instances.New<Xbim.Ifc4.TopologyResource.IfcFace>(f =>
+            return model.Instances.New<Xbim.Ifc4.TopologyResource.IfcFace>(f =>
             {
                 f.Bounds.Add(faceOuterBound);
             });
-
-            return face;
         }
 
 

@@ -101,7 +101,6 @@ namespace SyleVia.IFCManager
             // Both end loops are projected from the same circle at startPoint. Each point's shift
             // onto an end plane runs along the pipe axis.
             List<Xbim.Common.Geometry.XbimPoint3D> orig_pt_list = GetSamplePointsOnCirArc3D(startPoint, endPoint, radius, tesNum);
-            orig_pt_list.Count();
             List<Xbim.Common.Geometry.XbimPoint3D> pt_list = new List<Xbim.Common.Geometry.XbimPoint3D>();
             foreach (Xbim.Common.Geometry.XbimPoint3D pt in orig_pt_list)
             {

@@ -13,7 +13,7 @@ using SolvaRia.SharedCode;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using File = System.IO.File;
-using CostManagerAggregator = MoldExportUI.ViewModel.CostManagerAggregator1;
+using MoldExportUI.ViewModel;
 
 namespace SolidReviveUI
 {

@@ -148,7 +148,7 @@ namespace SyleVia.Tests
         public void Estimate_WritesOneRowPerDrawingAndTheTotal()
         {
             WindowsSupport.DeleteAllFiles(SolidRevivePath.CostFolder);
-            var aggregator = new CostManagerAggregator1();
+            var aggregator = new CostManagerAggregator();
             foreach (var file in Folder("All"))
                 aggregator.Add(ACADSupport.ProcessDwgFileViaConsole_ForCost(file.SourceFile, file.CadKey, out string text));
             string csv = aggregator.SaveResultinCSV();

@@ -8,7 +8,7 @@ namespace MoldExportUI.ViewModel
     /// <summary>
     /// One drawing's estimate, read from the .cost file that SRCostCalculatorBatch writes: five
     /// lines "CompType: X, Converted: n, Failed: n, Cost: c". A row has the header's 14 fields, the
-    /// same number as the total row that CostManagerAggregator1 writes.
+    /// same number as the total row that CostManagerAggregator writes.
     /// </summary>
     public class CostManager
     {

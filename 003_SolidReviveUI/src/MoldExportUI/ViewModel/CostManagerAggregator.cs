@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace MoldExportUI.ViewModel
 {
-    public class CostManagerAggregator1
+    public class CostManagerAggregator
     {
         private List<CostManager> mCostMgrList;
 

@@ -65,9 +65,7 @@ namespace SolidReviveUI
             int seconds = timeDifference.Seconds;
 
             // Format the result as needed
-            string formattedTimeDifference = $"{hours:D2}:{minutes:D2}:{seconds:D2}";
-
-            return formattedTimeDifference;
+            return $"{hours:D2}:{minutes:D2}:{seconds:D2}";
         }
 
         public string StartTimer()

@@ -59,8 +59,7 @@ namespace SolidReviveUI
                 try
                 {
                     string folder = Path.GetDirectoryName(filePath);
-                    var newFilePath = Path.Combine(folder, "accoreconsole.exe");
-                    selectedPath = newFilePath;
+                    selectedPath = Path.Combine(folder, "accoreconsole.exe");
                     return true;
                 }
                 catch (Exception ex)

@@ -42,17 +42,15 @@ namespace SolidReviveUI.Forms
         {
             try
             {
-                var result = await SolvaRia.SharedCode.SR_UsageReader.GetUnitKeyInformationAsync();
-
-                // Move the update to the UI thread
-                var unitKeyInfo = result;  // Store result safely
+                var unitKeyInfo = await SolvaRia.SharedCode.SR_UsageReader.GetUnitKeyInformationAsync();
 
                 if (unitKeyInfo == null)
                 {
                     // Throwing sends a null result down the same error path as a failed request.
                     throw new Exception("Unit key information could not be retrieved.");
                 }
-                
+
+                // Move the update to the UI thread
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     textBlockClientName.Text = "Client Name: " + unitKeyInfo.UserName;

@@ -13,7 +13,7 @@ using SolvaRia.SharedCode;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using File = System.IO.File;
-using CostManagerAggregator = MoldExportUI.ViewModel.CostManagerAggregator1;
+using MoldExportUI.ViewModel;
 
 namespace SolidReviveUI
 {
@@ -65,9 +65,7 @@ namespace SolidReviveUI
             int seconds = timeDifference.Seconds;
 
             // Format the result as needed
-            string formattedTimeDifference = $"{hours:D2}:{minutes:D2}:{seconds:D2}";
-
-            return formattedTimeDifference;
+            return $"{hours:D2}:{minutes:D2}:{seconds:D2}";
         }
 
         public string StartTimer()

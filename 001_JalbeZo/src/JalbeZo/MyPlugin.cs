@@ -106,8 +106,8 @@ namespace JalbeZo
                         {
                             foreach (PropSchema newProp in PropMapManager.GlobInstance.GetAllProps().Skip(mPropsCount))
                             {
-                                CustomProp garmentProp = new CustomProp (newProp);
-                                PPM.AddProperty(garmentProp);
+                                CustomProp customProp = new CustomProp (newProp);
+                                PPM.AddProperty(customProp);
                                 mPropsCount++;
                             }
                             mPropsAdded = true;

@@ -68,7 +68,7 @@ namespace JalbeZo
         {
             // 8 is the COM VARIANT type code for a string (VT_BSTR), so the value is reported as
             // text.
-            varType=8;
+            varType=(ushort)VarEnum.VT_BSTR;
         }
 
         void IDynamicProperty2.GetCurrentValueData(object pUnk, ref object pVarData)

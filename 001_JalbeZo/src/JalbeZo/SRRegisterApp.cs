@@ -62,12 +62,11 @@ namespace JalbeZo
         public static void UnregisterApp()
         {
             string RootKey = HostApplicationServices.Current.UserRegistryProductRootKey;
-            string strAppName = SRRegisterApp.APP_NAME;
 
             using MIC.RegistryKey rootKey = MIC.Registry.CurrentUser.OpenSubKey(RootKey);
             using MIC.RegistryKey mAppsKey = rootKey.OpenSubKey("Applications", true);
             // Removes the entry together with all of its values; a missing entry is no error.
-            mAppsKey.DeleteSubKeyTree(strAppName, false);
+            mAppsKey.DeleteSubKeyTree(APP_NAME, false);
             mAppsKey.Close();
         }
 

@@ -94,7 +94,6 @@ namespace JalbeZo
             PromptEntityResult per = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.GetEntity(peo);
             if (per.Status == PromptStatus.OK)
             {
-                Dictionary<string, object> propValues = new Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
                 Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                 using (Transaction trans = doc.TransactionManager.StartTransaction())
                 {

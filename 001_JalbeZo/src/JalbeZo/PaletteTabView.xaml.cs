@@ -44,8 +44,6 @@ namespace JalbeZo
 
             if (per.Status == PromptStatus.OK)
             {
-                Dictionary<string, object> allProps = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-
                 Document doc = Application.DocumentManager.MdiActiveDocument;
 
                 using (Transaction trans = doc.TransactionManager.StartTransaction())

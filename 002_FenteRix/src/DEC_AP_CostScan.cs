@@ -68,7 +68,6 @@ public static class DEC_AP_CostScan
 
     private static void ScanLooseAutoPlantEntities(Database db, Transaction tr, ConCostCalculatror oCostCal, HashSet<ObjectId> countedByGroup)
     {
-        // 改成 Model Space, 派工後是放在 Model Space.
         BlockTable oBt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForRead);
         BlockTableRecord oBtr = (BlockTableRecord)tr.GetObject(oBt[BlockTableRecord.ModelSpace], OpenMode.ForRead);
 
@@ -126,7 +125,6 @@ public static class DEC_AP_CostScan
     {
         string cls = ent.GetRXClass().Name.ToUpper();
 
-        // 先放寬條件，避免你因為類別名稱不完全相同而整批漏掉
         if (cls.StartsWith("ACDBBLOCKREFERENCE", StringComparison.OrdinalIgnoreCase))
             return true;
 

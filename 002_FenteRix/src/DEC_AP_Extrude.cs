@@ -44,7 +44,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
         {
             switch (extrusionType)
             {
-                case 49:
+                case DEC_AP_CONST.EXTRUDE_POLYLINE:
                     // Code 49 is a vertex count followed by that many points, and they are read as
                     // a polyline curve, which GetEnityFromCurvObj draws as a closed 3D polyline.
                     int nPts = (int)dxf[++currPtr].Value;
@@ -56,7 +56,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                     }
                     retVal = new PolylineCurve3d(pl);
                     break;
-                case 51:
+                case DEC_AP_CONST.EXTRUDE_ARC3D:
                     Point3d c = (Point3d)dxf[++currPtr].Value;
                     p = (Point3d)dxf[++currPtr].Value;
                     Vector3d normal = p.GetAsVector();
@@ -67,7 +67,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                     double endAng = (double)dxf[++currPtr].Value;
                     retVal = new CircularArc3d(c, normal, startVec, radius, startAng, endAng);
                     break;
-                case 4:
+                case DEC_AP_CONST.EXTRUDE_ELLIP3D:
                     Point3d ellCenter = (Point3d)dxf[++currPtr].Value;
                     p = (Point3d)dxf[++currPtr].Value;
                     Vector3d majVec = p.GetAsVector();
@@ -80,7 +80,7 @@ public class DEC_AP_Extrude : IAPBaseCEntity
                     retVal = new EllipticalArc3d(
                         ellCenter, majVec, mijVec, radRatio, startAng1, endAng1, outFlag);
                     break;
-                case 53:
+                case DEC_AP_CONST.EXTRUDE_LINESED3D:
                     Point3d stPt = (Point3d)dxf[++currPtr].Value;
                     Point3d enPt = (Point3d)dxf[++currPtr].Value;
                     retVal = new LineSegment3d(stPt, enPt);

@@ -532,7 +532,7 @@ public static class DEC_CADHelper
         ptrInc = currPtr;
         switch (extrusionType)
         {
-            case 49: //Plyne strt
+            case DEC_AP_CONST.REVOLVE_POLYLINE: //Plyne strt
                 // The point count is cast straight to short, so the token must hold a boxed short;
                 // any other boxed number type makes the cast throw.
                 short numPts = (short)(dxf[++ptrInc].Value);
@@ -544,7 +544,7 @@ public static class DEC_CADHelper
                 }
                 entity = new PolylineCurve3d(pts);
                 break;
-            case 51:
+            case DEC_AP_CONST.REVOLVE_ARC3D:
                 Point3d center = (Point3d)(dxf[++ptrInc].Value);
                 // The normal and reference direction are stored as points and read back as vectors
                 // from the origin.
@@ -555,7 +555,7 @@ public static class DEC_CADHelper
                 double endAngle = (double)(dxf[++ptrInc].Value);
                 entity = new CircularArc3d(center, normal, refVecotr, radius, startAngle, endAngle);
                 break;
-            case 4:
+            case DEC_AP_CONST.REVOLVE_ELLIP3D:
                 center = (Point3d)(dxf[++ptrInc].Value);
                 Vector3d majAxis = ((Point3d)dxf[++ptrInc].Value).GetAsVector();
                 Vector3d minAxis = ((Point3d)dxf[++ptrInc].Value).GetAsVector();
@@ -565,7 +565,7 @@ public static class DEC_CADHelper
                 double angOff = (double)(dxf[++ptrInc].Value);
                 entity = new EllipticalArc3d(center, majAxis, minAxis, majRadius, startAng, endAng, angOff);
                 break;
-            case 53:
+            case DEC_AP_CONST.REVOLVE_LINESED3D:
                 Point3d strPt = (Point3d)(dxf[++ptrInc].Value);
                 Point3d endPt = (Point3d)(dxf[++ptrInc].Value);
                 entity = new LineSegment3d(strPt, endPt);

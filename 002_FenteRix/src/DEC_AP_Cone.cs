@@ -88,9 +88,9 @@ public class DEC_AP_Cone : IAPBaseCEntity
         }
         catch (System.Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>

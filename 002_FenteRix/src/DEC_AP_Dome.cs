@@ -188,10 +188,10 @@ public class DEC_AP_Dome : IAPBaseCEntity
         }
         catch (System.Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     public SyleVia.IFCManager.SR_Graphic GetSRGraphics()

@@ -138,9 +138,9 @@ internal class DEC_AP_Duct : IAPBaseCEntity
         }
         catch (Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>

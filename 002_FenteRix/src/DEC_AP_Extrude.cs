@@ -180,10 +180,10 @@ public class DEC_AP_Extrude : IAPBaseCEntity
         }
         catch (Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>

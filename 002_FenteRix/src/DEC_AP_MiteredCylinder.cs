@@ -109,10 +109,10 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         }
         catch (Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>

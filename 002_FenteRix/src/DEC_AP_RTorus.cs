@@ -191,10 +191,10 @@ public class DEC_AP_RTorus : IAPBaseCEntity
         catch (System.Exception exp)
         {
             GLogger.LogError("PVCTorus.Initialize failed while processing [" + entID.Handle.ToString() + "]", exp.HResult, exp.Message);
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>

@@ -147,9 +147,9 @@ public class DEC_AP_Repad : IAPBaseCEntity
         }
         catch (Exception e)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
     public ObjectIdCollection DrawMe(Database db)
     {

@@ -118,10 +118,10 @@ public class DEC_AP_Revolve : IAPBaseCEntity
         }
         catch (Exception ex)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     public ObjectIdCollection DrawMe(Database db)

@@ -163,13 +163,13 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
         {
             // Any bad cast or conversion aborts the read and returns 0. mCenterline is then left
             // unset, so DrawMe and GetCircle should only run after a return of 1.
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
         // This is built from whatever points were read. A geometry type other than 0 or 1 leaves
         // both points at the origin.
         mCenterline = new LineSegment3d(mStartPt, mEndPt);
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
     public CircularArc3d GetCircle()
     {

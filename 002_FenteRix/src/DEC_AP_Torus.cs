@@ -161,11 +161,11 @@ public class DEC_AP_Torus : IAPBaseCEntity
         {
             // Returning 0 leaves whatever fields were already read in place.
             Logger.GLogger.LogError($"PVCTorus.Initialize failed while processing [{objID.Handle.ToString()}]", e.HResult, e.Message);
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
         // It's all good, return 1
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>

@@ -96,12 +96,12 @@ public class PVCBolt : IAPBaseCEntity
                 }
             }
 
-            return 1;
+            return DEC_AP_CONST.PV_SUCCESS;
 
         }
         catch (System.Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
     }
 

@@ -107,10 +107,10 @@ namespace SolidReviveCADPlugin
             }
             catch (System.Exception)
             {
-                return 0;
+                return DEC_AP_CONST.PV_FAIL;
             }
 
-            return 1;
+            return DEC_AP_CONST.PV_SUCCESS;
         }
 
         /// <summary>

@@ -125,10 +125,10 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         // point.
         tesNum++;
         //extrude along the unit vector
-        var zerovec = mEndPoint - mStartPoint;
+        var axisVec = mEndPoint - mStartPoint;
 
         //creates arc within radius
-        var arceFun = (new CircularArc3d(mStartPoint, zerovec, mRadius)).GetSamplePoints(tesNum);
+        var arceFun = (new CircularArc3d(mStartPoint, axisVec, mRadius)).GetSamplePoints(tesNum);
 
         Point3dCollection vertexArr = new Point3dCollection();
         for (int i = 0; i < arceFun.Length; i++)
@@ -146,12 +146,12 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         Point3dCollection pgArr = new Point3dCollection();
         for (int i = 0; i < nVertices; i++)
         {
-            pgArr.Add(vertexArr[i].Project(fromPlane, zerovec));
+            pgArr.Add(vertexArr[i].Project(fromPlane, axisVec));
         }
 
         for (int i = 0; i < nVertices; i++)
         {
-            pgArr.Add(vertexArr[i].Project(toPlane, zerovec));
+            pgArr.Add(vertexArr[i].Project(toPlane, axisVec));
         }
 
         return pgArr;

@@ -52,9 +52,9 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
     /// </summary>
     public int Initialize(Entity ent)
     {
-        var handle = ent.ObjectId;
+        var objId = ent.ObjectId;
         mColorIndex = DEC_CADHelper.GetEntityColorIndex(ent);
-        var readResult = dxfInternalReader.ReadbyObjID(handle);
+        var readResult = dxfInternalReader.ReadbyObjID(objId);
         try
         {
             foreach (var item in readResult)

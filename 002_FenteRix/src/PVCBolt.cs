@@ -116,14 +116,14 @@ public class PVCBolt : IAPBaseCEntity
             BlockTableRecord entities = transaction.GetObject(table[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
 
             // Create the line
-            Vector3d yAxis = Vector3d.ZAxis;
+            Vector3d zAxis = Vector3d.ZAxis;
             // The stem lies in the plane perpendicular to Z and the direction. A direction
             // parallel to Z gives a zero cross product, so any perpendicular vector is used
             // instead.
-            Vector3d baseVec = yAxis.CrossProduct(mDirVec);
+            Vector3d baseVec = zAxis.CrossProduct(mDirVec);
             if (baseVec.X == 0 && baseVec.Y == 0 && baseVec.Z == 0)
             {
-                baseVec = yAxis.GetPerpendicularVector();
+                baseVec = zAxis.GetPerpendicularVector();
             }
 
             // Invert x axis
@@ -137,8 +137,8 @@ public class PVCBolt : IAPBaseCEntity
 
             // The circle lies flat in XY unless the direction has a Z component, in which case it
             // faces along the direction.
-            Vector3d cirNormal = yAxis;
-            if (!yAxis.IsPerpendicularTo(mDirVec))
+            Vector3d cirNormal = zAxis;
+            if (!zAxis.IsPerpendicularTo(mDirVec))
             {
                 cirNormal = mDirVec;
             }

@@ -7,8 +7,8 @@ public class dxfInternalReader
 		// Stays null when lookup fails or no data comes back.
 		TypedValue[] tvs = null;
 		AdsName adsName;
-		ErrorStatus adsname = AcadPinvokeApi.acdbGetAdsName(out adsName, oID);
-		if (adsname != ErrorStatus.OK) return tvs;
+		ErrorStatus status = AcadPinvokeApi.acdbGetAdsName(out adsName, oID);
+		if (status != ErrorStatus.OK) return tvs;
 		IntPtr objlist=AcadPinvokeApi.acdbEntGet(adsName);
 		if (objlist != IntPtr.Zero)
 		{

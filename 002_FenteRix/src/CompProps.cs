@@ -99,10 +99,10 @@ public class CompPropsCollection
     /// </summary>
     public static Dictionary<string, object> GetMappedProps(TypedValue[] xData, string compType)
     {
-        Dictionary<string, object> CompProps = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, object> mappedProps = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         if (string.IsNullOrEmpty(compType))
         {
-            return CompProps;
+            return mappedProps;
         }
 
         var dictKeyValue = ConvertXDatatoDict(xData);
@@ -116,10 +116,10 @@ public class CompPropsCollection
             if(dictKeyValue.TryGetValue(mapping.Source, out val))
             {
                 // Add throws if two mappings share the same target name, compared ignoring case.
-                CompProps.Add(mapping.Target, val);
+                mappedProps.Add(mapping.Target, val);
             }
         }
-        return CompProps;
+        return mappedProps;
     }
 
     /// <summary>

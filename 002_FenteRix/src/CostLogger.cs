@@ -32,10 +32,10 @@ public class CostLogger
     /// </summary>
     public static CostLogger GLogger(string dwgName)
     {
-        string mCostFilePath = Path.Combine(SyleViaPaths.SRPaths.CostFolder, Path.GetFileNameWithoutExtension(dwgName) + ".cost");
-        if(File.Exists(mCostFilePath))
-            File.Delete(mCostFilePath);
+        string costFilePath = Path.Combine(SyleViaPaths.SRPaths.CostFolder, Path.GetFileNameWithoutExtension(dwgName) + ".cost");
+        if(File.Exists(costFilePath))
+            File.Delete(costFilePath);
 
-        return new CostLogger(mCostFilePath);
+        return new CostLogger(costFilePath);
     }
 }

@@ -349,9 +349,9 @@ public class DEC_AP_Extrude : IAPBaseCEntity
 
             IList<Curve> curves = new List<Curve>();
             //build the path curve
-            foreach (Object var in mPathCol)
+            foreach (Object curveObj in mPathCol)
             {
-                Curve crv = (Curve)DEC_CADHelper.GetEnityFromCurvObj(var);
+                Curve crv = (Curve)DEC_CADHelper.GetEnityFromCurvObj(curveObj);
                 curves.Add(crv);
             }
 

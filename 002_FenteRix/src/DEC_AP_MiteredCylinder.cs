@@ -128,14 +128,14 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         var axisVec = mEndPoint - mStartPoint;
 
         //creates arc within radius
-        var arceFun = (new CircularArc3d(mStartPoint, axisVec, mRadius)).GetSamplePoints(tesNum);
+        var arcSamples = (new CircularArc3d(mStartPoint, axisVec, mRadius)).GetSamplePoints(tesNum);
 
         Point3dCollection vertexArr = new Point3dCollection();
-        for (int i = 0; i < arceFun.Length; i++)
-            vertexArr.Add(arceFun[i].Point);
+        for (int i = 0; i < arcSamples.Length; i++)
+            vertexArr.Add(arcSamples[i].Point);
 
         // Repeats the first point so each ring ends where it began.
-        vertexArr.Add(arceFun[0].Point);
+        vertexArr.Add(arcSamples[0].Point);
 
         int nVertices = vertexArr.Count;
 

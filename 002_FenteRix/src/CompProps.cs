@@ -81,7 +81,7 @@ public class CompPropsCollection
                         // The value must match the DXF code stored in DxfType (for example a
                         // double for 1040, a Point3d for 1010), or the resulting xdata cannot be
                         // written to an entity.
-                        resBuff.Add(new TypedValue((int)prop.DxfType, prop.Value));
+                        resBuff.Add(new TypedValue(prop.DxfType, prop.Value));
                         resBuff.Add(new TypedValue((int)DxfCode.ExtendedDataControlString, "}"));
                     }
                 }

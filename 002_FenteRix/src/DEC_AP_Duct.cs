@@ -188,7 +188,7 @@ internal class DEC_AP_Duct : IAPBaseCEntity
                 // Only the first region is used. The eight segments form one closed loop.
                 Region profile = Region.CreateFromCurves(lines)[0] as Region;
 
-                soll.ExtrudeAlongPath(profile, (Curve)line, 0.0);
+                soll.ExtrudeAlongPath(profile, line, 0.0);
                 // The path, the profile lines and the region are not in the database and are no
                 // longer needed.
                 profile.Dispose();

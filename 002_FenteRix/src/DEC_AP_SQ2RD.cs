@@ -312,9 +312,7 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
         Properties.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
         Properties.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
-        SR_Graphic retGraphic = new SR_Graphic("SR_SQ2RD", Properties);
-
-        return retGraphic;
+        return new SR_Graphic("SR_SQ2RD", Properties);
     }
     #endregion
 }

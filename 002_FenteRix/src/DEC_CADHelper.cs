@@ -621,7 +621,7 @@ public static class DEC_CADHelper
             // vector scaled to its radius and a minor-to-major radius ratio.
             if (Math.Abs(ellArc.StartAngle - ellArc.EndAngle) < 0.0001)
             {
-                startAngle = 00;
+                startAngle = 0;
                 endAngle = Math.PI * 2;
             }
             ent = new Ellipse(ellArc.Center, ellArc.Normal, ellArc.MajorAxis * ellArc.MajorRadius, ellArc.MinorRadius / ellArc.MajorRadius, startAngle, endAngle);                

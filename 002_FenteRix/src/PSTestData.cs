@@ -11,7 +11,7 @@ public static class PSTestData
     {
         // The verbatim string keeps this printout layout, with quotes doubled and a blank first
         // line. The labels must stay exactly as printed, because the regex patterns match on them.
-        string data =
+        return
 @"
 KS_BOLT   Layer: ""PS_BOLT""
           Space: Model space
@@ -25,7 +25,6 @@ Yaxis    X=    0.0000 Y=    0.0000 Z=    1.0000
 VersionIndex = 0 
 Boltlen=60.000000 
 Bezeichnung =M20 x 60 8.8/S";
-        return data;
     }
 
     /// <summary>

@@ -32,13 +32,11 @@ public class PVCBolt : IAPBaseCEntity
     {
         get
         {
-            string retVal = PVUtility.PointToStr("Insertion Point", mInsPt)
+            return PVUtility.PointToStr("Insertion Point", mInsPt)
                 + Environment.NewLine + PVUtility.VectorToStr("Direction Vector", mDirVec) + Environment.NewLine +
                 PVUtility.VartoStr("Stem Length", mStemLength) + Environment.NewLine +
                 PVUtility.VartoStr("Radius", mRadius) + Environment.NewLine +
                 PVUtility.VartoStr("DrawStyle", mDrawStyle) + Environment.NewLine;
-
-            return retVal;
         }
     }
 

@@ -109,10 +109,10 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         }
         catch (Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
 
     /// <summary>
@@ -125,17 +125,17 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         // point.
         tesNum++;
         //extrude along the unit vector
-        var zerovec = mEndPoint - mStartPoint;
+        var axisVec = mEndPoint - mStartPoint;
 
         //creates arc within radius
-        var arceFun = (new CircularArc3d(mStartPoint, zerovec, mRadius)).GetSamplePoints(tesNum);
+        var arcSamples = (new CircularArc3d(mStartPoint, axisVec, mRadius)).GetSamplePoints(tesNum);
 
         Point3dCollection vertexArr = new Point3dCollection();
-        for (int i = 0; i < arceFun.Length; i++)
-            vertexArr.Add(arceFun[i].Point);
+        for (int i = 0; i < arcSamples.Length; i++)
+            vertexArr.Add(arcSamples[i].Point);
 
         // Repeats the first point so each ring ends where it began.
-        vertexArr.Add(arceFun[0].Point);
+        vertexArr.Add(arcSamples[0].Point);
 
         int nVertices = vertexArr.Count;
 
@@ -146,12 +146,12 @@ public class DEC_AP_MiteredCylinder : IAPBaseCEntity
         Point3dCollection pgArr = new Point3dCollection();
         for (int i = 0; i < nVertices; i++)
         {
-            pgArr.Add(vertexArr[i].Project(fromPlane, zerovec));
+            pgArr.Add(vertexArr[i].Project(fromPlane, axisVec));
         }
 
         for (int i = 0; i < nVertices; i++)
         {
-            pgArr.Add(vertexArr[i].Project(toPlane, zerovec));
+            pgArr.Add(vertexArr[i].Project(toPlane, axisVec));
         }
 
         return pgArr;

@@ -52,9 +52,9 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
     /// </summary>
     public int Initialize(Entity ent)
     {
-        var handle = ent.ObjectId;
+        var objId = ent.ObjectId;
         mColorIndex = DEC_CADHelper.GetEntityColorIndex(ent);
-        var readResult = dxfInternalReader.ReadbyObjID(handle);
+        var readResult = dxfInternalReader.ReadbyObjID(objId);
         try
         {
             foreach (var item in readResult)
@@ -163,13 +163,13 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
         {
             // Any bad cast or conversion aborts the read and returns 0. mCenterline is then left
             // unset, so DrawMe and GetCircle should only run after a return of 1.
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
 
         // This is built from whatever points were read. A geometry type other than 0 or 1 leaves
         // both points at the origin.
         mCenterline = new LineSegment3d(mStartPt, mEndPt);
-        return 1;
+        return DEC_AP_CONST.PV_SUCCESS;
     }
     public CircularArc3d GetCircle()
     {
@@ -312,9 +312,7 @@ public class DEC_AP_SQ2RD : IAPBaseCEntity
         Properties.Add("LAYER", new SR_GeomProperty("LAYER", SR_PropertyType.SR_DT_String, mLayerName));
         Properties.Add("COLOR", new SR_GeomProperty("COLOR", SR_PropertyType.SR_DT_Color, DEC_CADHelper.GetRgbByColorIndex(mColorIndex)));
 
-        SR_Graphic retGraphic = new SR_Graphic("SR_SQ2RD", Properties);
-
-        return retGraphic;
+        return new SR_Graphic("SR_SQ2RD", Properties);
     }
     #endregion
 }

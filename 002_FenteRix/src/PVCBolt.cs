@@ -32,13 +32,11 @@ public class PVCBolt : IAPBaseCEntity
     {
         get
         {
-            string retVal = PVUtility.PointToStr("Insertion Point", mInsPt)
+            return PVUtility.PointToStr("Insertion Point", mInsPt)
                 + Environment.NewLine + PVUtility.VectorToStr("Direction Vector", mDirVec) + Environment.NewLine +
                 PVUtility.VartoStr("Stem Length", mStemLength) + Environment.NewLine +
                 PVUtility.VartoStr("Radius", mRadius) + Environment.NewLine +
                 PVUtility.VartoStr("DrawStyle", mDrawStyle) + Environment.NewLine;
-
-            return retVal;
         }
     }
 
@@ -96,12 +94,12 @@ public class PVCBolt : IAPBaseCEntity
                 }
             }
 
-            return 1;
+            return DEC_AP_CONST.PV_SUCCESS;
 
         }
         catch (System.Exception)
         {
-            return 0;
+            return DEC_AP_CONST.PV_FAIL;
         }
     }
 
@@ -116,14 +114,14 @@ public class PVCBolt : IAPBaseCEntity
             BlockTableRecord entities = transaction.GetObject(table[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
 
             // Create the line
-            Vector3d yAxis = Vector3d.ZAxis;
+            Vector3d zAxis = Vector3d.ZAxis;
             // The stem lies in the plane perpendicular to Z and the direction. A direction
             // parallel to Z gives a zero cross product, so any perpendicular vector is used
             // instead.
-            Vector3d baseVec = yAxis.CrossProduct(mDirVec);
+            Vector3d baseVec = zAxis.CrossProduct(mDirVec);
             if (baseVec.X == 0 && baseVec.Y == 0 && baseVec.Z == 0)
             {
-                baseVec = yAxis.GetPerpendicularVector();
+                baseVec = zAxis.GetPerpendicularVector();
             }
 
             // Invert x axis
@@ -137,8 +135,8 @@ public class PVCBolt : IAPBaseCEntity
 
             // The circle lies flat in XY unless the direction has a Z component, in which case it
             // faces along the direction.
-            Vector3d cirNormal = yAxis;
-            if (!yAxis.IsPerpendicularTo(mDirVec))
+            Vector3d cirNormal = zAxis;
+            if (!zAxis.IsPerpendicularTo(mDirVec))
             {
                 cirNormal = mDirVec;
             }

@@ -216,7 +216,7 @@ namespace FenteRix
                 // If several groups of interest own the entity, the last one found wins.
                 foreach (ObjectId grp_Id in grp_collection)
                 {
-                    DBObject obj = tr.GetObject(grp_Id, OpenMode.ForRead) as DBObject;
+                    DBObject obj = tr.GetObject(grp_Id, OpenMode.ForRead);
                     if (obj is Group && isGrpNameofInterest((Group)obj))
                     {
                         grp = obj as Group;
@@ -235,7 +235,7 @@ namespace FenteRix
                 Group grp= null;
                 foreach (ObjectId grp_Id in grp_collection)
                 {
-                    DBObject obj = tr.GetObject(grp_Id, OpenMode.ForRead) as DBObject;
+                    DBObject obj = tr.GetObject(grp_Id, OpenMode.ForRead);
                     if (obj is Group && isGrpNameofInterest((Group)obj))
                     {
                        grp = obj as Group;
@@ -342,14 +342,14 @@ namespace FenteRix
                 // Looks for the application marker, then scans from it for a string equal to the
                 // property name and returns the value that follows it. For example, with AT_COMP,
                 // then "SPC", then "CS150", asking for "SPC" returns "CS150".
-                if ((int)tv.TypeCode == (int)DxfCode.ExtendedDataRegAppName && tv.Value.ToString() == appName)
+                if (tv.TypeCode == (int)DxfCode.ExtendedDataRegAppName && tv.Value.ToString() == appName)
                 {
                     // The scan stops at the next application marker, so a name missing under
                     // this application is not matched under a later one.
-                    for (int idx = (Array.IndexOf(data, tv) + 1); idx < data.Length && (int)data[idx].TypeCode != (int)DxfCode.ExtendedDataRegAppName; idx++)
+                    for (int idx = (Array.IndexOf(data, tv) + 1); idx < data.Length && data[idx].TypeCode != (int)DxfCode.ExtendedDataRegAppName; idx++)
                     {
                         TypedValue dataItem = data[idx];
-                        if ((int)dataItem.TypeCode == (int)DxfCode.ExtendedDataAsciiString && (idx + 1) < data.Length)
+                        if (dataItem.TypeCode == (int)DxfCode.ExtendedDataAsciiString && (idx + 1) < data.Length)
                         {
                             TypedValue pointItem = data[idx + 1];
                             if (dataItem.Value.ToString() == propName)

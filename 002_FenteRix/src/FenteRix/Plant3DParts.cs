@@ -531,8 +531,7 @@ namespace FenteRix
 
         public static PipeInlineAsset CreateInlineAsset()
         {
-            PipeInlineAsset inlineAsset = new PipeInlineAsset();
-            return inlineAsset;
+            return new PipeInlineAsset();
         }
 
         static string GetFacing(TypedValue[] xData)

@@ -33,8 +33,7 @@ namespace SolvaRia.SharedCode
                 if (mLocalPath == null)
                 {
                     var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                    var localFolder = Path.Combine(baseFolder, @"SolidRevive");
-                    mLocalPath = localFolder;
+                    mLocalPath = Path.Combine(baseFolder, @"SolidRevive");
                 }
                 return mLocalPath;
             }

@@ -9,10 +9,10 @@ namespace FenteRix
         /// <summary>
         /// Holds a group and a target name so the rename can be applied later in one step.
         /// </summary>
-        public GroupToRename(Group grp, string nName)
+        public GroupToRename(Group grp, string newName)
         {
             GroupClass = grp;
-            NewName = nName;
+            NewName = newName;
         }
         Group GroupClass { get; set; }
         string NewName { get; set; }

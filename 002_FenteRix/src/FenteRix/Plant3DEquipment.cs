@@ -41,13 +41,13 @@ namespace FenteRix
                 var dlm = Plant3DObjects.DLM3D;
 
                 Point3d insPt = srGrp.InsertionPnt;
-                string pecClass = srGrp.P3DClass;
+                string equipmentClass = srGrp.P3DClass;
 
                 // Create an equipment of appropriate type
                 using (var equipmentHelper = new EquipmentHelper())
                 {
                     // Create new imported equipment type equipment
-                    equipmentType = equipmentHelper.NewImportedProjectEquipment(pecClass);
+                    equipmentType = equipmentHelper.NewImportedProjectEquipment(equipmentClass);
 
                     //Create a new Equipment
                     PartSizeProperties initialPartSizeProperties;
@@ -145,7 +145,7 @@ namespace FenteRix
 
                     // Neet to Find Nozzle Class and size in P3D Nozzle Catalog
                     double ND = Plant3DParts.ReadxDataPropDouble(srNozzGrp.XData, "AT_PORT_NP1", "ND");
-                    string tmpStr = Plant3DParts.ReadxDataPropString(srNozzGrp.XData, "AT_PORT_NP1", "FAC");
+                    string facing = Plant3DParts.ReadxDataPropString(srNozzGrp.XData, "AT_PORT_NP1", "FAC");
                     string Class = Plant3DParts.ReadxDataPropString(srNozzGrp.XData, "AT_PORT_NP1", "PCL");
                         // Keeps only the digits of the pressure class, so "CL300" becomes "300"
                         // before the catalog search.
@@ -164,7 +164,7 @@ namespace FenteRix
 
                     // Find in P3D Parts list
                     PnPRow[] nozzleRows = NozzleInfo.SelectFromNozzleCatalog(eqpHelper.NozzleRepository, "StraightNozzle",
-                                                nd, endCondition, Class, tmpStr);
+                                                nd, endCondition, Class, facing);
 
                     // On an empty result, the new nozzle info is never added to the type, so the
                     // equipment stays unchanged.

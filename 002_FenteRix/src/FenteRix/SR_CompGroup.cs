@@ -246,11 +246,11 @@ namespace FenteRix
                     string layer = null;
                     int colorIndex = 0;
 
-                    var enUmerator = grp.GetAllEntityIds();
+                    var entityIds = grp.GetAllEntityIds();
                     // Layer and colour come from the last non-block entity seen before each block
                     // reference, so entity order in the group decides them; a block met first gets
                     // a null layer and colour 0.
-                    foreach (ObjectId item in enUmerator)
+                    foreach (ObjectId item in entityIds)
                     {
                         Entity ent = (Entity)tr.GetObject(item, OpenMode.ForRead);
                         if (!ent.GetRXClass().Name.ToUpper().StartsWith(DEC_AP_CONST.AT_BLOCKREFERENCE.ToUpper(), StringComparison.OrdinalIgnoreCase))
@@ -286,8 +286,8 @@ namespace FenteRix
                 string layer = null;
                 int colorIndex = 0;
 
-                var enUmerator = eleGrp.GetAllEntityIds();
-                foreach (ObjectId item in enUmerator)
+                var entityIds = eleGrp.GetAllEntityIds();
+                foreach (ObjectId item in entityIds)
                 {
                     Entity ent = (Entity)tr.GetObject(item, OpenMode.ForRead);
                     if (!ent.GetRXClass().Name.ToUpper().StartsWith(DEC_AP_CONST.AT_BLOCKREFERENCE.ToUpper(), StringComparison.OrdinalIgnoreCase))

@@ -165,9 +165,9 @@ namespace FenteRix
                             //Let's fix Auto PLANT Group Name
                             string strOrgGroupName = "";
                             ObjectId[] entityIds = gp.GetAllEntityIds();
-                            foreach (ObjectId entityId2 in entityIds)
+                            foreach (ObjectId entityId in entityIds)
                             {
-                                Entity ent = (Entity)tr.GetObject(entityId2, OpenMode.ForWrite);
+                                Entity ent = (Entity)tr.GetObject(entityId, OpenMode.ForWrite);
                                 string sType = ent.GetRXClass().Name;
                                 // Only the first block reference decides the outcome. If it is not
                                 // piping the loop stops, and the group is left unrenamed with no
@@ -186,7 +186,7 @@ namespace FenteRix
                                     // The handle of the renamed block reference is stored as MN on
                                     // every non-block member, which links those members back to
                                     // their group key.
-                                    strOrgGroupName = entityId2.Handle.ToString();
+                                    strOrgGroupName = entityId.Handle.ToString();
                                     lstGroups.Add(new GroupToRename(gp,strPipeGroupName) );
                                     break;
                                 }
@@ -194,9 +194,9 @@ namespace FenteRix
                             //Write new group name in other components attributes. This helps in storing the group name while editing the segment
                             if (strOrgGroupName.Length > 0)
                             {
-                                foreach (ObjectId entityId2 in entityIds)
+                                foreach (ObjectId entityId in entityIds)
                                 {
-                                    Entity ent = (Entity)tr.GetObject(entityId2, OpenMode.ForWrite);
+                                    Entity ent = (Entity)tr.GetObject(entityId, OpenMode.ForWrite);
                                     string sType = ent.GetRXClass().Name;
                                     if (!sType.ToUpper().StartsWith("AcDbBlockReference", StringComparison.OrdinalIgnoreCase))
                                     {

@@ -74,7 +74,7 @@ namespace FenteRix
 		/// Finds a group the entity belongs to through its persistent reactors and returns the
 		/// XData of the first block reference in it, or null.
 		/// </summary>
-		public static ResultBuffer GetEntityGroupName(ObjectId objID)
+		public static ResultBuffer GetEntityGroupXData(ObjectId objID)
 		{
 			if (objID != ObjectId.Null)
 			{

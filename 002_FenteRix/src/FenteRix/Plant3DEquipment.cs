@@ -152,9 +152,9 @@ namespace FenteRix
                         Class = new string(Class.Where(char.IsDigit).ToArray());
                     string endCondition = Plant3DParts.ReadxDataPropString(srNozzGrp.XData, "AT_PORT_NP1", "EC");
 
-                    double Noz_Length = Plant3DParts.ReadxDataPropDouble(srNozzGrp.XData, "AT_EQP", "NOZZ_LEN"); ;
-                    Point3d Loc_Pt = Plant3DParts.ReadxDataPropPoint3D(srNozzGrp.XData, "AT_EQP", "LOCPT"); ;
-                    Point3d Dir_Pt = Plant3DParts.ReadxDataPropPoint3D(srNozzGrp.XData, "AT_EQP", "DIRPT"); ;
+                    double Noz_Length = Plant3DParts.ReadxDataPropDouble(srNozzGrp.XData, "AT_EQP", "NOZZ_LEN");
+                    Point3d Loc_Pt = Plant3DParts.ReadxDataPropPoint3D(srNozzGrp.XData, "AT_EQP", "LOCPT");
+                    Point3d Dir_Pt = Plant3DParts.ReadxDataPropPoint3D(srNozzGrp.XData, "AT_EQP", "DIRPT");
                     Point3d Orient_Pt = Plant3DParts.ReadxDataPropPoint3D(srNozzGrp.XData, "AT_EQP", "ORNPT");
                     // The size is given in the project's nominal-diameter units, which must match
                     // the units of the catalog rows.

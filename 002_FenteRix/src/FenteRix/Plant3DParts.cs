@@ -571,13 +571,13 @@ namespace FenteRix
 
         static Vector3d GetCompXDir(TypedValue[] xData)
         {
-            var xdir = (Point3d)ReadxDataProperty(xData, "AT_COMP", "X"); ;
+            var xdir = (Point3d)ReadxDataProperty(xData, "AT_COMP", "X");
             return xdir.GetAsVector();
         }
 
         static Vector3d GetCompYDir(TypedValue[] xData)
         {
-            var ydir = (Point3d)ReadxDataProperty(xData, "AT_COMP", "Y"); ;
+            var ydir = (Point3d)ReadxDataProperty(xData, "AT_COMP", "Y");
             return ydir.GetAsVector();
         }
 
